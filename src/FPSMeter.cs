@@ -1,0 +1,30 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class FPSMeter : MonoBehaviour
+{
+    private Text fpsText = default;
+    private float fps = 0.0f;
+    private float time = 0.0f;
+    private void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+    void Start()
+    {
+        fpsText = GetComponentInChildren<Text>();
+    }
+    void Update()
+    {
+        // Counts frames and shows the rate every 0.1 s of unscaled time, so pausing with timeScale
+        // does not freeze it.
+        ++fps;
+        time += Time.unscaledDeltaTime;
+        if(time > 0.1f)
+        {
+            fpsText.text = ((int)(fps / time)).ToString();
+            time = 0.0f;
+            fps = 0.0f;
+        }
+    }
+}

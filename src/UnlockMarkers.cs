@@ -1,0 +1,75 @@
+using UnityEngine;
+
+public class UnlockMarkers : MonoBehaviour
+{
+    [SerializeField]
+    private GameObject playBtnMarker;
+    [SerializeField]
+    private GameObject GametypeMarkers;
+    [SerializeField]
+    private GameObject DifficultyMarkers;
+
+    public void MarkPlayButton()
+    {
+        playBtnMarker.SetActive(true);
+        // The play marker's first child is switched on along with it.
+        playBtnMarker.transform.GetChild(0).gameObject.SetActive(true);
+
+    }
+
+    public void MarkTreadmillButton()
+    {
+        GametypeMarkers.SetActive(true);
+        // Child 8 of the gametype markers belongs to the treadmill button.
+        GametypeMarkers.transform.GetChild(8).gameObject.SetActive(true);
+    }
+
+    public void MarkGametypes(int gametypeIndex)
+    {
+        GametypeMarkers.SetActive(true);
+        GametypeMarkers.transform.GetChild(gametypeIndex).gameObject.SetActive(true);
+    }
+
+    /// <summary>
+    /// Short markers sit 4 children after the normal ones. For example, difficulty 1 with
+    /// shortMarker set uses child 5.
+    /// </summary>
+    public void MarkDifficulties(int difficultyIndex, bool activate, bool shortMarker)
+    {
+        if (activate)
+        {
+            if(!DifficultyMarkers.activeSelf)
+            {
+                DifficultyMarkers.SetActive(true);
+            }
+
+            if (shortMarker)
+            {
+                difficultyIndex += 4; 
+            }
+            DifficultyMarkers.transform.GetChild(difficultyIndex).gameObject.SetActive(true);
+        }
+        else
+        {
+            if (shortMarker)
+            {
+                difficultyIndex += 4;
+            }
+            DifficultyMarkers.transform.GetChild(difficultyIndex).gameObject.SetActive(false);
+
+            // Set to true when any child is still active. The parent is hidden only once every
+            // marker under it is off.
+            bool deactivate = false;
+            for(int i = 0; i < DifficultyMarkers.transform.childCount; i++)
+            {
+                if (DifficultyMarkers.transform.GetChild(i).gameObject.activeSelf)
+                {
+                    deactivate = true;
+                    break;
+                }
+            }
+            if(!deactivate)
+                DifficultyMarkers.SetActive(false);
+        }
+    }
+}
