@@ -20,6 +20,7 @@ namespace GameHost
 		public static void Start(int scene)
 		{
 			Engine.Reset();
+			Assets.Create();
 			Scenes.Register();
 			SceneManager.LoadNow(scene);
 		}
