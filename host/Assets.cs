@@ -8,7 +8,7 @@ namespace GameHost
 	/// </summary>
 	public static class Assets
 	{
-		public static Material MarbleA, MarbleB, MarbleFadeA, MarbleFadeB, WallA, WallB, Hole, Accent;
+		public static Material MarbleA, MarbleB, MarbleFadeA, MarbleFadeB, WallA, WallB, Hole, Accent, Background;
 		public static Mesh[] BallMeshes;
 
 		public static void Create()
@@ -21,6 +21,7 @@ namespace GameHost
 			WallB = new Material("Wall B");
 			Hole = new Material("Hole");
 			Accent = new Material("Accent");
+			Background = new Material("Background");
 			BallMeshes = new Mesh[5];
 			for (int i = 0; i < BallMeshes.Length; i++)
 				BallMeshes[i] = new Mesh { name = "Ball Mesh " + i };

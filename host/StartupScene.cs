@@ -76,6 +76,30 @@ namespace GameHost
 			GameObject meter = Make.Ui("FPS Meter", null, typeof(FPSMeter));
 			Make.Ui("FPS", meter.transform).AddComponent<Text>();
 			Make.Ui("Debug Text", null, typeof(Text), typeof(DebugText));
+
+			// The achievement toast lives under the game manager, so it is kept with it.
+			GameObject gameManager = Make.Object("Game Manager", null);
+			GameObject toast = Make.Ui("Toast", gameManager.transform, typeof(Animator));
+			Animator toastAnimator = toast.GetComponent<Animator>();
+			toastAnimator.Declare("ShowSimple", "ShowSimple");
+			toastAnimator.Declare("ShowDetailed", "ShowDetailed");
+			ToastScript toastScript = toast.AddComponent<ToastScript>()
+				.Set("animator", toastAnimator)
+				.Set("stTitle", Make.Text("Toast Title", toast.transform))
+				.Set("dtTitle", Make.Text("Toast Detailed Title", toast.transform))
+				.Set("dtText", Make.Text("Toast Detailed Text", toast.transform));
+			gameManager.AddComponent<GameManager>()
+				.Set("toast", toastScript)
+				.Set("marbleA", Assets.MarbleA)
+				.Set("marbleB", Assets.MarbleB)
+				.Set("marbleFadeA", Assets.MarbleFadeA)
+				.Set("marbleFadeB", Assets.MarbleFadeB)
+				.Set("wallA", Assets.WallA)
+				.Set("wallB", Assets.WallB)
+				.Set("hole", Assets.Hole)
+				.Set("accent", Assets.Accent)
+				.Set("background", Assets.Background)
+				.Set("ballMeshes", Assets.BallMeshes);
 		}
 	}
 }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
+using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -162,6 +163,11 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode { Single, Additive }
 
+	public struct Scene
+	{
+		public int buildIndex { get; internal set; }
+	}
+
 	public static class SceneManager
 	{
 		private static readonly Dictionary<int, Action> builders = new Dictionary<int, Action>();
@@ -170,6 +176,9 @@ namespace UnityEngine.SceneManagement
 
 		/// <summary>The build index of the scene loaded last.</summary>
 		public static int LoadedScene { get; private set; } = -1;
+
+		/// <summary>Sent once a loaded scene's objects are awake, before their Start.</summary>
+		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
 		/// <summary>The host registers what each build index holds.</summary>
 		public static void Register(int buildIndex, Action builder) => builders[buildIndex] = builder;
@@ -194,6 +203,7 @@ namespace UnityEngine.SceneManagement
 			pending = -1;
 			pendingOperation = null;
 			LoadedScene = -1;
+			sceneLoaded = null;
 		}
 
 		internal static void EndOfFrame()
@@ -226,6 +236,7 @@ namespace UnityEngine.SceneManagement
 				throw new ArgumentException("No scene with build index " + buildIndex);
 			LoadedScene = buildIndex;
 			Engine.LoadScene(builder);
+			sceneLoaded?.Invoke(new Scene { buildIndex = buildIndex }, LoadSceneMode.Single);
 		}
 	}
 }

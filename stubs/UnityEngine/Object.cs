@@ -68,6 +68,20 @@ namespace UnityEngine
 			return null;
 		}
 
+		public static T[] FindObjectsOfType<T>() where T : Object
+		{
+			List<T> found = new List<T>();
+			foreach (GameObject go in Engine.SceneObjects())
+			{
+				if (!go.activeInHierarchy)
+					continue;
+				foreach (Component c in go.components)
+					if (c is T t && !(c is Behaviour b && !b.enabled))
+						found.Add(t);
+			}
+			return found.ToArray();
+		}
+
 		internal virtual Object CloneShallow() => (Object)MemberwiseClone();
 	}
 
