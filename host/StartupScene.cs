@@ -73,6 +73,13 @@ namespace GameHost
 		{
 			Make.Object("Localization Manager", null).AddComponent<LocalizationManager>();
 			Make.Object("FPS Manager", null).AddComponent<FPSManager>();
+			GameObject audio = Make.Object("Audio Manager", null);
+			audio.AddComponent<AudioManager>()
+				.Set("musicSource", Make.Object("Music", audio.transform).AddComponent<AudioSource>())
+				.Set("sfxSource", Make.Object("Effects", audio.transform).AddComponent<AudioSource>())
+				.Set("menuMusic", new AudioClip { name = "Menu Music" })
+				.Set("gameMusic", new AudioClip { name = "Game Music" })
+				.Set("gameSounds", new AudioClip { name = "Game Sounds" });
 			GameObject meter = Make.Ui("FPS Meter", null, typeof(FPSMeter));
 			Make.Ui("FPS", meter.transform).AddComponent<Text>();
 			Make.Ui("Debug Text", null, typeof(Text), typeof(DebugText));

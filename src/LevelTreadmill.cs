@@ -895,7 +895,7 @@ public class LevelTreadmill : MonoBehaviour
     private void AnotherTileBuilt()
     {
         tileCount++;
-        LevelManager.INSTANCE.ChangeScore(false);
+        LevelManager.INSTANCE.ChangeScore(false, 1);
     }
 
     private void PauseBetweenTiles(float seconds)
