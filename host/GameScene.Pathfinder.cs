@@ -1,0 +1,107 @@
+using UnityEngine;
+
+namespace GameHost
+{
+	public static partial class GameScene
+	{
+		/// <summary>
+		/// Pathfinder and PathfinderPlus: LevelPathfinder lays tiles and holes under the floor, whose
+		/// collider is the playfield, walls under their parents, the x2 pickup and the finish.
+		/// </summary>
+		private static void Pathfinder()
+		{
+			GameObject level = Make.Object("Level", null);
+			GameObject floor = Make.Object("Floor", level.transform, typeof(BoxCollider));
+			floor.layer = 10;
+			GameObject wallsA = Make.Object("Walls A", level.transform);
+			GameObject outerWalls = Make.Object("Outer Walls", level.transform);
+			GameObject finish = Finish();
+
+			LevelPathfinder generator = level.AddComponent<LevelPathfinder>();
+			generator.Set("floorTile", FloorTile())
+				.Set("floorHole", FloorHole())
+				.Set("wallA0", Wall("Level Wall A_0", 1f, 0.5f))
+				.Set("wallA1", Wall("Level Wall A_1", 1f, 0.5f))
+				.Set("wallA2", Wall("Level Wall A_2", 1f, 0.5f))
+				.Set("wallA3", Wall("Level Wall A_3", 1f, 0.5f))
+				.Set("wallOuter", Wall("Level Wall Outer A", 1.2f, 0.55f))
+				.Set("floor", floor)
+				.Set("wallsA", wallsA)
+				.Set("outerWallsParent", outerWalls.transform)
+				.Set("finish", finish)
+				.Set("throughHolePFX", Engine.MakePrefab(Particle("Through Hole PFX", null)))
+				.Set("scoreMulti2x", Pickup("ScoreMulti2x"));
+
+			managerFields["levelPathfinder"] = generator;
+			managerFields["finishParticle"] = finish.GetComponent<ParticleSystem>();
+		}
+
+		/// <summary>A floor tile: art only, the floor's collider carries the ball.</summary>
+		private static GameObject FloorTile()
+		{
+			GameObject tile = Make.Object("Floor Tile A", null, typeof(MeshRenderer));
+			tile.layer = 10;
+			tile.GetComponent<MeshRenderer>().material = Assets.WallB;
+			return Engine.MakePrefab(tile);
+		}
+
+		/// <summary>
+		/// A hole: its trigger lets the ball through the floor's collider and onto the rim (child 0,
+		/// layer 12 while the ball is inside); leaving it downward is a fall.
+		/// </summary>
+		private static GameObject FloorHole()
+		{
+			GameObject hole = Make.Object("Floor Hole A", null, typeof(MeshRenderer), typeof(BoxCollider));
+			hole.tag = "FloorHole";
+			hole.GetComponent<MeshRenderer>().material = Assets.Hole;
+			BoxCollider trigger = hole.GetComponent<BoxCollider>();
+			trigger.isTrigger = true;
+			trigger.center = new Vector3(0, -0.25f, 0);
+			trigger.size = new Vector3(0.7f, 0.7f, 0.7f);
+			GameObject rim = Make.Object("Cutout Colliders", hole.transform);
+			rim.layer = 8;
+			foreach (Vector3 side in new[] { Vector3.forward, Vector3.back, Vector3.right, Vector3.left })
+			{
+				BoxCollider edge = rim.AddComponent<BoxCollider>();
+				edge.center = side * 0.425f;
+				edge.size = side.x == 0f ? new Vector3(1f, 0.1f, 0.15f) : new Vector3(0.15f, 0.1f, 0.7f);
+			}
+			hole.AddComponent<CutoutColliderTrigger>();
+			return Engine.MakePrefab(hole);
+		}
+
+		/// <summary>A wall along a tile's top side (local +z); the generator turns it for the other sides.</summary>
+		private static GameObject Wall(string name, float length, float offset)
+		{
+			GameObject wall = Make.Object(name, null, typeof(MeshRenderer), typeof(BoxCollider));
+			wall.tag = "Wall";
+			wall.GetComponent<MeshRenderer>().material = Assets.WallA;
+			BoxCollider box = wall.GetComponent<BoxCollider>();
+			box.center = new Vector3(0, 0.25f, offset);
+			box.size = new Vector3(length, 0.5f, 0.1f);
+			return Engine.MakePrefab(wall);
+		}
+
+		/// <summary>A pickup prefab; the ball knows it by name.</summary>
+		private static GameObject Pickup(string name)
+		{
+			GameObject pickup = Make.Object(name, null, typeof(ParticleSystem), typeof(SphereCollider));
+			SphereCollider trigger = pickup.GetComponent<SphereCollider>();
+			trigger.isTrigger = true;
+			trigger.radius = 0.3f;
+			return Engine.MakePrefab(pickup);
+		}
+
+		/// <summary>The finish: the ball knows it by name; its particles stop when the level is finished.</summary>
+		private static GameObject Finish()
+		{
+			GameObject finish = Make.Object("Finish", null, typeof(ParticleSystem), typeof(MeshRenderer), typeof(SphereCollider));
+			finish.GetComponent<MeshRenderer>().material = Assets.Accent;
+			SphereCollider trigger = finish.GetComponent<SphereCollider>();
+			trigger.isTrigger = true;
+			trigger.radius = 0.3f;
+			trigger.center = new Vector3(0, 0.25f, 0);
+			return finish;
+		}
+	}
+}
