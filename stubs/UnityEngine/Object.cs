@@ -281,6 +281,11 @@ namespace UnityEngine
 		private Vector3 localPositionField;
 		private Quaternion localRotationField = Quaternion.identity;
 		private Vector3 localScaleField = Vector3.one;
+		// Stamps of pose changes, so that physics re-measures only the colliders that moved.
+		internal static int changes;
+		internal int changed;
+
+		private void Moved() => changed = ++changes;
 
 		internal void CopyPose(Transform other)
 		{
@@ -293,6 +298,7 @@ namespace UnityEngine
 			children.AddRange(other.children);
 			foreach (Transform c in children)
 				c.parentField = this;
+			Moved();
 		}
 
 		public Transform parent
@@ -342,6 +348,7 @@ namespace UnityEngine
 			parentField?.children.Remove(this);
 			parentField = newParent;
 			newParent?.children.Add(this);
+			Moved();
 			if (worldPositionStays)
 			{
 				position = p;
@@ -358,9 +365,9 @@ namespace UnityEngine
 
 		private static float Div(float a, float b) => Math.Abs(b) < 1e-7f ? a : a / b;
 
-		public Vector3 localPosition { get => localPositionField; set => localPositionField = value; }
-		public Quaternion localRotation { get => localRotationField; set => localRotationField = value.Normal; }
-		public Vector3 localScale { get => localScaleField; set => localScaleField = value; }
+		public Vector3 localPosition { get => localPositionField; set { localPositionField = value; Moved(); } }
+		public Quaternion localRotation { get => localRotationField; set { localRotationField = value.Normal; Moved(); } }
+		public Vector3 localScale { get => localScaleField; set { localScaleField = value; Moved(); } }
 
 		public Vector3 lossyScale =>
 			parentField == null ? localScaleField : Vector3.Scale(parentField.lossyScale, localScaleField);
@@ -368,13 +375,21 @@ namespace UnityEngine
 		public Vector3 position
 		{
 			get => parentField == null ? localPositionField : parentField.TransformPoint(localPositionField);
-			set => localPositionField = parentField == null ? value : parentField.InverseTransformPoint(value);
+			set
+			{
+				localPositionField = parentField == null ? value : parentField.InverseTransformPoint(value);
+				Moved();
+			}
 		}
 
 		public Quaternion rotation
 		{
 			get => parentField == null ? localRotationField : parentField.rotation * localRotationField;
-			set => localRotationField = parentField == null ? value.Normal : Quaternion.Inverse(parentField.rotation) * value;
+			set
+			{
+				localRotationField = parentField == null ? value.Normal : Quaternion.Inverse(parentField.rotation) * value;
+				Moved();
+			}
 		}
 
 		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
