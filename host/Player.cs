@@ -21,6 +21,8 @@ namespace GameHost
 		{
 			Engine.Reset();
 			Assets.Create();
+			// The project's layer settings: the hidden layer 8 and the ball's layer 9 ignore each other.
+			Physics.IgnoreLayerCollision(8, 9);
 			Scenes.Register();
 			SceneManager.LoadNow(scene);
 		}

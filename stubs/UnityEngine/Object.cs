@@ -11,7 +11,7 @@ namespace UnityEngine
 	public class Object
 	{
 		private static int nextId;
-		private readonly int instanceId = ++nextId;
+		private int instanceId = ++nextId;
 		internal bool destroyed;
 		private string objectName;
 
@@ -82,7 +82,12 @@ namespace UnityEngine
 			return found.ToArray();
 		}
 
-		internal virtual Object CloneShallow() => (Object)MemberwiseClone();
+		internal virtual Object CloneShallow()
+		{
+			Object copy = (Object)MemberwiseClone();
+			copy.instanceId = ++nextId;
+			return copy;
+		}
 	}
 
 	public sealed class GameObject : Object
