@@ -18,8 +18,6 @@ namespace GameHost
 
 		public static void Build(GameManager.EnumGameType type)
 		{
-			// The project's layer collision matrix: the hidden layer (8) and the ball (9) do not meet.
-			Physics.IgnoreLayerCollision(8, 9);
 			managerFields.Clear();
 
 			// The generator comes first: it sizes the level in Start, before LevelManager builds it.
