@@ -21,6 +21,8 @@ namespace GameHost
 			managerFields.Clear();
 
 			// The generator comes first: it sizes the level in Start, before LevelManager builds it.
+			// Each type's builder gives LevelManager its generator fields (levelPathfinder ...
+			// levelTreadmill, bonusLvlA/B, catwalkLevel, bonusLevelHeight) and finishParticle.
 			switch (type)
 			{
 				case GameManager.EnumGameType.Pathfinder:
