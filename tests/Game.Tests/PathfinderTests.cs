@@ -15,7 +15,6 @@ namespace Game.Tests
 		private static void Play(GameManager.EnumGameType type, GameManager.EnumDifficulty difficulty, int seed = 1)
 		{
 			Run.Start();
-			SceneManager.Register(1, () => { });
 			LocalizationManager.instance.LoadLocalizedText(0);
 			GameManager.INSTANCE.Gametype = type;
 			GameManager.INSTANCE.Difficulty = difficulty;
@@ -163,8 +162,12 @@ namespace Game.Tests
 		[Fact]
 		public void RollingToTheFinishShowsTheRunAndSavesIt()
 		{
-			Play(GameManager.EnumGameType.Pathfinder, GameManager.EnumDifficulty.Easy);
-			Run.Type("wait 2");
+			Run.Start();
+			LocalizationManager.instance.LoadLocalizedText(0);
+			SceneManager.LoadNow(1);
+			Random.InitState(1);
+			Run.Type("wait 0.5", "tap Play", "wait 0.3", "tap Pathfinder", "wait 0.3", "tap Easy", "wait 3");
+			Assert.Equal(2, SceneManager.LoadedScene);
 			Assert.Equal(750, Score);
 			GameObject ball = RollToTheFinish();
 			Assert.Equal("x2", Text("Score Addition"));
