@@ -36,12 +36,17 @@ namespace GameHost
 			managerFields["finishParticle"] = finish.GetComponent<ParticleSystem>();
 		}
 
-		/// <summary>A floor tile: art only, the floor's collider carries the ball.</summary>
-		private static GameObject FloorTile()
+		/// <summary>
+		/// A floor tile: art only where the floor's collider carries the ball (Pathfinder), solid where
+		/// the level opens holes by taking single tiles off the floor layer (Pursuit).
+		/// </summary>
+		private static GameObject FloorTile(bool solid = false)
 		{
 			GameObject tile = Make.Object("Floor Tile A", null, typeof(MeshRenderer));
 			tile.layer = 10;
 			tile.GetComponent<MeshRenderer>().material = Assets.WallB;
+			if (solid)
+				tile.AddComponent<BoxCollider>().size = new Vector3(1f, 0.1f, 1f);
 			return Engine.MakePrefab(tile);
 		}
 
@@ -60,14 +65,20 @@ namespace GameHost
 			trigger.size = new Vector3(0.7f, 0.7f, 0.7f);
 			GameObject rim = Make.Object("Cutout Colliders", hole.transform);
 			rim.layer = 8;
+			Rim(rim);
+			hole.AddComponent<CutoutColliderTrigger>();
+			return Engine.MakePrefab(hole);
+		}
+
+		/// <summary>The rim of a tile with a hole: four edges around a 0.7 opening.</summary>
+		private static void Rim(GameObject rim)
+		{
 			foreach (Vector3 side in new[] { Vector3.forward, Vector3.back, Vector3.right, Vector3.left })
 			{
 				BoxCollider edge = rim.AddComponent<BoxCollider>();
 				edge.center = side * 0.425f;
 				edge.size = side.x == 0f ? new Vector3(1f, 0.1f, 0.15f) : new Vector3(0.15f, 0.1f, 0.7f);
 			}
-			hole.AddComponent<CutoutColliderTrigger>();
-			return Engine.MakePrefab(hole);
 		}
 
 		/// <summary>A wall along a tile's top side (local +z); the generator turns it for the other sides.</summary>

@@ -19,6 +19,7 @@ namespace GameHost
 		public static void Build(GameManager.EnumGameType type)
 		{
 			managerFields.Clear();
+			MonoBehaviour chaser = null;
 
 			// The generator comes first: it sizes the level in Start, before LevelManager builds it.
 			// Each type's builder gives LevelManager its generator fields (levelPathfinder ...
@@ -29,12 +30,21 @@ namespace GameHost
 				case GameManager.EnumGameType.PathfinderPlus:
 					Pathfinder();
 					break;
+				case GameManager.EnumGameType.Pursuit:
+				case GameManager.EnumGameType.PursuitPlus:
+					chaser = Pursuit(type == GameManager.EnumGameType.PursuitPlus);
+					break;
+				case GameManager.EnumGameType.Treadmill:
+					Treadmill();
+					break;
 			}
 
 			LevelManager levelManager = Make.Object("Level Manager", null).AddComponent<LevelManager>();
 			foreach (KeyValuePair<string, object> field in managerFields)
 				levelManager.Set(field.Key, field.Value);
 			Shared(levelManager, type);
+			// The pursuit levels chase the ball, which the shared objects hold.
+			chaser?.Set("ballTransform", GameObject.Find("Ball").transform);
 		}
 
 		private static void Shared(LevelManager levelManager, GameManager.EnumGameType type)

@@ -1,0 +1,103 @@
+using UnityEngine;
+
+namespace GameHost
+{
+	public static partial class GameScene
+	{
+		/// <summary>
+		/// Pursuit and PursuitPlus: the level lays a solid floor tile and a closed hole on every tile
+		/// and opens a hole by swapping their layers; walls, the x2 pickup and the finish as in
+		/// Pathfinder. Pursuit's trail markers are scene objects and it adds trampolines; PursuitPlus
+		/// copies its markers for each line of holes. The ball is given after the shared objects.
+		/// </summary>
+		private static MonoBehaviour Pursuit(bool plus)
+		{
+			GameObject level = Make.Object("Level", null);
+			// The level adds the floor's collider for position checks; on layer 8 the ball passes it.
+			GameObject floor = Make.Object("Floor", level.transform);
+			floor.layer = 8;
+			GameObject wallsA = Make.Object("Walls A", level.transform);
+			GameObject outerWalls = Make.Object("Outer Walls", level.transform);
+			GameObject finish = Finish();
+			GameObject preHole = Particle("Pre Hole", null);
+			GameObject postHole = Particle("Post Hole", null);
+			GameObject pickup = Particle("Post Hole Pickup", postHole.transform);
+			pickup.tag = "PostHolePickup";
+			pickup.transform.localPosition = new Vector3(0, 0.44f, 0);
+			SphereCollider trigger = pickup.AddComponent<SphereCollider>();
+			trigger.isTrigger = true;
+			trigger.radius = 0.3f;
+			pickup.SetActive(false);
+
+			MonoBehaviour generator;
+			if (plus)
+			{
+				generator = level.AddComponent<LevelPursuitBonus>()
+					.Set("preHole", Engine.MakePrefab(preHole))
+					.Set("postHole", Engine.MakePrefab(postHole));
+				managerFields["levelPursuitBonus"] = generator;
+			}
+			else
+			{
+				generator = level.AddComponent<LevelPursuit>()
+					.Set("preHole", preHole)
+					.Set("postHole", postHole)
+					.Set("trampoline", Trampoline())
+					.Set("trampolineParent", Make.Object("Trampolines", level.transform).transform);
+				managerFields["levelPursuit"] = generator;
+			}
+			generator.Set("floorTile", FloorTile(true))
+				.Set("floorHole", PursuitHole())
+				.Set("wallA0", Wall("Level Wall A_0", 1f, 0.5f))
+				.Set("wallA1", Wall("Level Wall A_1", 1f, 0.5f))
+				.Set("wallA2", Wall("Level Wall A_2", 1f, 0.5f))
+				.Set("wallA3", Wall("Level Wall A_3", 1f, 0.5f))
+				.Set("wallOuter", Wall("Level Wall Outer A", 1.2f, 0.55f))
+				.Set("floor", floor)
+				.Set("wallsA", wallsA)
+				.Set("outerWallsParent", outerWalls.transform)
+				.Set("finish", finish)
+				.Set("throughHolePFX", Engine.MakePrefab(Particle("Through Hole PFX", null)))
+				.Set("scoreMulti2x", Pickup("ScoreMulti2x"));
+
+			managerFields["finishParticle"] = finish.GetComponent<ParticleSystem>();
+			return generator;
+		}
+
+		/// <summary>
+		/// A Pursuit hole: the rim is the hole itself, solid on the open hole layer 12 and passed on
+		/// layer 8 while closed. Its child holds the capsule trigger the level enables when it opens
+		/// the hole; leaving it downward is a fall.
+		/// </summary>
+		private static GameObject PursuitHole()
+		{
+			GameObject hole = Make.Object("Floor Hole A", null, typeof(MeshRenderer));
+			hole.layer = 8;
+			hole.GetComponent<MeshRenderer>().material = Assets.Hole;
+			Rim(hole);
+			GameObject inside = Make.Object("Hole Collider", hole.transform, typeof(CapsuleCollider));
+			inside.tag = "FloorHole";
+			CapsuleCollider trigger = inside.GetComponent<CapsuleCollider>();
+			trigger.isTrigger = true;
+			trigger.enabled = false;
+			trigger.center = new Vector3(0, -0.25f, 0);
+			trigger.radius = 0.3f;
+			trigger.height = 1f;
+			inside.AddComponent<HoleColliderTrigger>();
+			return Engine.MakePrefab(hole);
+		}
+
+		/// <summary>A trampoline: the ball knows it by tag and bounces when it rolls onto it unturned.</summary>
+		private static GameObject Trampoline()
+		{
+			GameObject trampoline = Make.Object("Trampoline", null, typeof(MeshRenderer), typeof(BoxCollider));
+			trampoline.tag = "Trampolin";
+			trampoline.GetComponent<MeshRenderer>().material = Assets.Accent;
+			BoxCollider trigger = trampoline.GetComponent<BoxCollider>();
+			trigger.isTrigger = true;
+			trigger.center = new Vector3(0, 0.1f, 0);
+			trigger.size = new Vector3(0.6f, 0.1f, 0.6f);
+			return Engine.MakePrefab(trampoline);
+		}
+	}
+}
