@@ -37,9 +37,9 @@ namespace GameHost
 		}
 
 		/// <summary>A floor tile: art only, the floor's collider carries the ball.</summary>
-		private static GameObject FloorTile()
+		private static GameObject FloorTile(string name = "Floor Tile A")
 		{
-			GameObject tile = Make.Object("Floor Tile A", null, typeof(MeshRenderer));
+			GameObject tile = Make.Object(name, null, typeof(MeshRenderer));
 			tile.layer = 10;
 			tile.GetComponent<MeshRenderer>().material = Assets.WallB;
 			return Engine.MakePrefab(tile);

@@ -29,6 +29,9 @@ namespace GameHost
 				case GameManager.EnumGameType.PathfinderPlus:
 					Pathfinder();
 					break;
+				case GameManager.EnumGameType.Tower:
+					Tower();
+					break;
 			}
 
 			LevelManager levelManager = Make.Object("Level Manager", null).AddComponent<LevelManager>();
