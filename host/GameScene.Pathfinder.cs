@@ -47,38 +47,43 @@ namespace GameHost
 
 		/// <summary>
 		/// A hole: its trigger lets the ball through the floor's collider and onto the rim (child 0,
-		/// layer 12 while the ball is inside); leaving it downward is a fall.
+		/// layer 12 while the ball is inside); leaving it downward is a fall. The hole of a two-sided
+		/// board is passed both ways: its trigger lies across the board, its rim is narrow enough for
+		/// a ball resting against a wall of the tile to pass, and closed it carries the ball (layer 10).
 		/// </summary>
-		private static GameObject FloorHole()
+		private static GameObject FloorHole(bool twoSided = false)
 		{
 			GameObject hole = Make.Object("Floor Hole A", null, typeof(MeshRenderer), typeof(BoxCollider));
 			hole.tag = "FloorHole";
 			hole.GetComponent<MeshRenderer>().material = Assets.Hole;
 			BoxCollider trigger = hole.GetComponent<BoxCollider>();
 			trigger.isTrigger = true;
-			trigger.center = new Vector3(0, -0.25f, 0);
-			trigger.size = new Vector3(0.7f, 0.7f, 0.7f);
+			trigger.center = twoSided ? Vector3.zero : new Vector3(0, -0.25f, 0);
+			trigger.size = new Vector3(0.7f, twoSided ? 0.2f : 0.7f, 0.7f);
+			if (twoSided)
+				hole.layer = 10;
 			GameObject rim = Make.Object("Cutout Colliders", hole.transform);
 			rim.layer = 8;
 			foreach (Vector3 side in new[] { Vector3.forward, Vector3.back, Vector3.right, Vector3.left })
 			{
 				BoxCollider edge = rim.AddComponent<BoxCollider>();
-				edge.center = side * 0.425f;
-				edge.size = side.x == 0f ? new Vector3(1f, 0.1f, 0.15f) : new Vector3(0.15f, 0.1f, 0.7f);
+				float width = twoSided ? 0.05f : 0.15f;
+				edge.center = side * (0.5f - width / 2f);
+				edge.size = side.x == 0f ? new Vector3(1f, 0.1f, width) : new Vector3(width, 0.1f, 1f - 2f * width);
 			}
 			hole.AddComponent<CutoutColliderTrigger>();
 			return Engine.MakePrefab(hole);
 		}
 
 		/// <summary>A wall along a tile's top side (local +z); the generator turns it for the other sides.</summary>
-		private static GameObject Wall(string name, float length, float offset)
+		private static GameObject Wall(string name, float length, float offset, float thickness = 0.1f)
 		{
 			GameObject wall = Make.Object(name, null, typeof(MeshRenderer), typeof(BoxCollider));
 			wall.tag = "Wall";
 			wall.GetComponent<MeshRenderer>().material = Assets.WallA;
 			BoxCollider box = wall.GetComponent<BoxCollider>();
 			box.center = new Vector3(0, 0.25f, offset);
-			box.size = new Vector3(length, 0.5f, 0.1f);
+			box.size = new Vector3(length, 0.5f, thickness);
 			return Engine.MakePrefab(wall);
 		}
 
@@ -93,14 +98,14 @@ namespace GameHost
 		}
 
 		/// <summary>The finish: the ball knows it by name; its particles stop when the level is finished.</summary>
-		private static GameObject Finish()
+		private static GameObject Finish(float height = 0.25f)
 		{
 			GameObject finish = Make.Object("Finish", null, typeof(ParticleSystem), typeof(MeshRenderer), typeof(SphereCollider));
 			finish.GetComponent<MeshRenderer>().material = Assets.Accent;
 			SphereCollider trigger = finish.GetComponent<SphereCollider>();
 			trigger.isTrigger = true;
 			trigger.radius = 0.3f;
-			trigger.center = new Vector3(0, 0.25f, 0);
+			trigger.center = new Vector3(0, height, 0);
 			return finish;
 		}
 	}

@@ -29,6 +29,12 @@ namespace GameHost
 				case GameManager.EnumGameType.PathfinderPlus:
 					Pathfinder();
 					break;
+				case GameManager.EnumGameType.DoubleSided:
+					DoubleSided();
+					break;
+				case GameManager.EnumGameType.DoubleSidedPlus:
+					DoubleSidedPlus();
+					break;
 			}
 
 			LevelManager levelManager = Make.Object("Level Manager", null).AddComponent<LevelManager>();
@@ -49,6 +55,9 @@ namespace GameHost
 				levelManager.Set("ballPrefab", Engine.MakePrefab(ballObject));
 			else
 				ball = ballObject.GetComponent<Ball>();
+			// On the upright board the ball starts in front of face A, on the bottom wall.
+			if (type == GameManager.EnumGameType.DoubleSidedPlus)
+				ballObject.transform.position = new Vector3(0, -0.15f, -0.35f);
 
 			ElevatorManager elevatorManager = Make.Object("Elevator Manager", null).AddComponent<ElevatorManager>();
 			GameObject locator = Particle("Elevator Location PFX", null);
@@ -67,7 +76,22 @@ namespace GameHost
 			GameObject rig = Make.Object("Camera Rig", null, typeof(Animator));
 			rig.transform.position = new Vector3(6, 0, 2);
 			GameObject sides = Make.Object("Camera Sides", rig.transform, typeof(Animator));
-			sides.transform.localRotation = Quaternion.Euler(55, 0, 0);
+			// The upright board is seen straight on. Side B is seen from the other side of the
+			// board: the flat board's camera turns about z (the board's rotation 2), the upright
+			// board's about y.
+			bool upright = type == GameManager.EnumGameType.DoubleSidedPlus;
+			Quaternion sideA = upright ? Quaternion.identity : Quaternion.Euler(55, 0, 0);
+			Quaternion sideB = Quaternion.Euler(0, upright ? 180 : 0, upright ? 0 : 180) * sideA;
+			sides.transform.localRotation = sideA;
+			Animator sidesAnimator = sides.GetComponent<Animator>();
+			sidesAnimator.Declare("AtoB", "SideB", clip: () => sides.transform.localRotation = sideB);
+			sidesAnimator.Declare("BtoA", "SideA", clip: () => sides.transform.localRotation = sideA);
+			// Turning the upright board's gravity turns the rig a quarter about z, so that screen
+			// down is the new down.
+			Animator rigAnimator = rig.GetComponent<Animator>();
+			rigAnimator.Declare("RotateCW", "Rotated", clip: () => rig.transform.rotation = Quaternion.Euler(0, 0, 90) * rig.transform.rotation);
+			rigAnimator.Declare("RotateCCW", "Rotated", clip: () => rig.transform.rotation = Quaternion.Euler(0, 0, -90) * rig.transform.rotation);
+			rigAnimator.Declare("Exit", "Idle", clip: () => rig.transform.rotation = Quaternion.identity);
 			GameObject cameraObject = Make.Object("Main Camera", sides.transform, typeof(Camera));
 			cameraObject.transform.localPosition = new Vector3(0, 0, -9.5f);
 			cameraObject.AddComponent<CaptureImage>().Set("inGame", true);
@@ -102,6 +126,11 @@ namespace GameHost
 			TextMeshProUGUI scoreSubtraction = Make.Text("Score Subtraction", hud.transform);
 			scoreSubtraction.gameObject.AddComponent<Animator>();
 			Button pause = Make.Button("Pause", hud.transform, null);
+			if (type == GameManager.EnumGameType.DoubleSidedPlus)
+			{
+				Make.Button("Rotate CW", hud.transform, () => levelManager.RotateView(true));
+				Make.Button("Rotate CCW", hud.transform, () => levelManager.RotateView(false));
+			}
 			CheckpointButton(hud.transform);
 
 			// A fade over the level before the menus; at its end the screenshot is read and the menu
@@ -269,14 +298,17 @@ namespace GameHost
 		private static GameObject Elevator()
 		{
 			GameObject go = Make.Object("Elevator", null, typeof(AudioSource), typeof(MeshRenderer));
+			go.layer = 10;
 			go.GetComponent<MeshRenderer>().material = Assets.Accent;
 			BoxCollider platform = go.AddComponent<BoxCollider>();
 			platform.center = new Vector3(0, -0.05f, 0);
 			platform.size = new Vector3(1, 0.1f, 1);
+			// The trigger takes the ball once it is on the platform; ElevatorController widens it
+			// to 0.8 for the ride.
 			BoxCollider trigger = go.AddComponent<BoxCollider>();
 			trigger.isTrigger = true;
 			trigger.center = new Vector3(0, 0.25f, 0);
-			trigger.size = new Vector3(0.9f, 0.4f, 0.9f);
+			trigger.size = new Vector3(0.4f, 0.4f, 0.4f);
 			go.AddComponent<ElevatorController>();
 			Particle("Elevator PFX", go.transform);
 			return Engine.MakePrefab(go);

@@ -833,7 +833,7 @@ public class Ball : MonoBehaviour {
 			}
 		} else if(gameType.Equals(GameManager.EnumGameType.DoubleSidedPlus)) {
 			if(tag.Equals("FloorHole")) {
-				LevelManager.INSTANCE.DoublesidedPlusThroughHole(other, rigidBody.velocity);
+				LevelManager.INSTANCE.DoublesidedPlusThroughHole(other, transform.position);
 
 				Invoke("AllowImpactSound", 0.2f);
 			}
