@@ -117,7 +117,7 @@ namespace Game.Tests
 				PlayerPrefs.SetInt("OverallGames", 12);
 			});
 			Tap("Statistics");
-			Assert.Equal("Highscores", Text("Highscore Title"));
+			Assert.Equal("Highscore", Text("Highscore Title"));
 			Assert.Equal("5000", Text("Highscore A Easy"));
 			Assert.Equal("3", Text("Games Played A Easy"));
 			Assert.Equal("900", Text("Treadmill Highscore"));

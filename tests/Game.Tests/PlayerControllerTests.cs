@@ -44,7 +44,7 @@ namespace Game.Tests
 			Player.Tilt(0f, -0.5f);
 			Run.Type("wait 0.5");
 			Near(new Vector3(0f, -9.81f, 0f), Physics.gravity);
-			Assert.Equal("", score.text);
+			Assert.Equal("Calibrating...", score.text);
 			Assert.True(Run.Find<AudioSource>("Music").isPaused);
 
 			Run.Type("wait 0.6");
