@@ -297,7 +297,7 @@ namespace GameHost
 			return go;
 		}
 
-		/// <summary>The elevator prefab: a solid platform collider, its trigger, a sound and the locator particles.</summary>
+		/// <summary>The elevator prefab: a solid platform collider, its trigger, a sound, the locator particles and the checkpoint button's trigger.</summary>
 		private static GameObject Elevator()
 		{
 			GameObject go = Make.Object("Elevator", null, typeof(AudioSource), typeof(MeshRenderer));
@@ -314,6 +314,14 @@ namespace GameHost
 			trigger.size = new Vector3(0.4f, 0.4f, 0.4f);
 			go.AddComponent<ElevatorController>();
 			Particle("Elevator PFX", go.transform);
+			// Around the platform: the ball that leaves it gets the checkpoint button back, which
+			// the tower types take away on the lift.
+			GameObject zone = Make.Object("Checkpoint Button Trigger", go.transform, typeof(BoxCollider));
+			zone.tag = "CheckpointButtonTrigger";
+			BoxCollider zoneTrigger = zone.GetComponent<BoxCollider>();
+			zoneTrigger.isTrigger = true;
+			zoneTrigger.center = new Vector3(0, 0.25f, 0);
+			zoneTrigger.size = new Vector3(1.2f, 0.5f, 1.2f);
 			return Engine.MakePrefab(go);
 		}
 

@@ -32,7 +32,18 @@ namespace UnityEngine
 		// Orders the two colliders of a pair (a copy made by Instantiate shares the instance id).
 		internal int serial;
 
-		public bool enabled { get; set; } = true;
+		private bool enabledField = true;
+
+		public bool enabled
+		{
+			get => enabledField;
+			set
+			{
+				enabledField = value;
+				if (!value)
+					Physics.Forget(this);
+			}
+		}
 		public bool isTrigger { get; set; }
 		public PhysicMaterial material { get; set; }
 		public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
@@ -327,6 +338,10 @@ namespace UnityEngine
 		}
 
 		internal static void Add(Rigidbody r) => bodies.Add(r);
+
+		// A collider disabled inside a trigger leaves it without a message, also when it is enabled
+		// again before the next step.
+		internal static void Forget(Collider c) => triggers.RemoveWhere(p => p.Item1 == c || p.Item2 == c);
 
 		private static (Collider, Collider) Pair(Collider a, Collider b) =>
 			a.serial < b.serial ? (a, b) : (b, a);
