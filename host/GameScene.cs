@@ -35,6 +35,9 @@ namespace GameHost
 				case GameManager.EnumGameType.DoubleSidedPlus:
 					DoubleSidedPlus();
 					break;
+				case GameManager.EnumGameType.TowerPlus:
+					TowerPlus();
+					break;
 			}
 
 			LevelManager levelManager = Make.Object("Level Manager", null).AddComponent<LevelManager>();
@@ -311,6 +314,13 @@ namespace GameHost
 			trigger.size = new Vector3(0.4f, 0.4f, 0.4f);
 			go.AddComponent<ElevatorController>();
 			Particle("Elevator PFX", go.transform);
+			// The tower types: leaving the lift's area, the ball may take a checkpoint again.
+			GameObject area = Make.Object("Checkpoint Button Trigger", go.transform, typeof(BoxCollider));
+			area.tag = "CheckpointButtonTrigger";
+			BoxCollider areaTrigger = area.GetComponent<BoxCollider>();
+			areaTrigger.isTrigger = true;
+			areaTrigger.center = new Vector3(0, 0.25f, 0);
+			areaTrigger.size = new Vector3(1f, 0.5f, 1f);
 			return Engine.MakePrefab(go);
 		}
 
