@@ -44,7 +44,7 @@ namespace GameHost
 			catwalk.tag = "Catwalk";
 			GameObject catwalkTiles = Make.Object("Catwalk Tiles", catwalk.transform);
 			CatwalkLevel catwalkLevel = catwalk.AddComponent<CatwalkLevel>();
-			catwalkLevel.Set("catwalkTile", CatwalkTile()).Set("catwalkParent", catwalkTiles);
+			catwalkLevel.Set("catwalkTile", TowerPlusTile()).Set("catwalkParent", catwalkTiles);
 
 			managerFields["levelTower"] = generator;
 			managerFields["catwalkLevel"] = catwalkLevel;
@@ -62,17 +62,6 @@ namespace GameHost
 			Make.Object("Cutout Colliders", cutout.transform).layer = 8;
 			cutout.AddComponent<CutoutColliderTrigger>();
 			return Engine.MakePrefab(cutout);
-		}
-
-		/// <summary>A catwalk tile, solid to its top face.</summary>
-		private static GameObject CatwalkTile()
-		{
-			GameObject tile = Make.Object("Catwalk Tile", null, typeof(MeshRenderer), typeof(BoxCollider));
-			tile.GetComponent<MeshRenderer>().material = Assets.WallB;
-			BoxCollider box = tile.GetComponent<BoxCollider>();
-			box.center = new Vector3(0, -0.05f, 0);
-			box.size = new Vector3(1, 0.1f, 1);
-			return Engine.MakePrefab(tile);
 		}
 	}
 }

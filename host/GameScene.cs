@@ -38,6 +38,9 @@ namespace GameHost
 				case GameManager.EnumGameType.Tower:
 					Tower();
 					break;
+				case GameManager.EnumGameType.TowerPlus:
+					TowerPlus();
+					break;
 			}
 
 			LevelManager levelManager = Make.Object("Level Manager", null).AddComponent<LevelManager>();
@@ -297,7 +300,7 @@ namespace GameHost
 			return go;
 		}
 
-		/// <summary>The elevator prefab: a solid platform collider, its trigger, a sound, the locator particles and the checkpoint button's trigger.</summary>
+		/// <summary>The elevator prefab: a solid platform collider, its trigger, a sound and the locator particles.</summary>
 		private static GameObject Elevator()
 		{
 			GameObject go = Make.Object("Elevator", null, typeof(AudioSource), typeof(MeshRenderer));
@@ -314,14 +317,13 @@ namespace GameHost
 			trigger.size = new Vector3(0.4f, 0.4f, 0.4f);
 			go.AddComponent<ElevatorController>();
 			Particle("Elevator PFX", go.transform);
-			// Around the platform: the ball that leaves it gets the checkpoint button back, which
-			// the tower types take away on the lift.
-			GameObject zone = Make.Object("Checkpoint Button Trigger", go.transform, typeof(BoxCollider));
-			zone.tag = "CheckpointButtonTrigger";
-			BoxCollider zoneTrigger = zone.GetComponent<BoxCollider>();
-			zoneTrigger.isTrigger = true;
-			zoneTrigger.center = new Vector3(0, 0.25f, 0);
-			zoneTrigger.size = new Vector3(1.2f, 0.5f, 1.2f);
+			// The tower types: leaving the lift's area, the ball may take a checkpoint again.
+			GameObject area = Make.Object("Checkpoint Button Trigger", go.transform, typeof(BoxCollider));
+			area.tag = "CheckpointButtonTrigger";
+			BoxCollider areaTrigger = area.GetComponent<BoxCollider>();
+			areaTrigger.isTrigger = true;
+			areaTrigger.center = new Vector3(0, 0.25f, 0);
+			areaTrigger.size = new Vector3(1f, 0.5f, 1f);
 			return Engine.MakePrefab(go);
 		}
 
