@@ -29,7 +29,7 @@ namespace UnityEngine
 		internal Quaternion worldRotation;
 		internal float worldRadius, segment;
 		internal int measured = -1;
-		// Orders the two colliders of a pair (a copy made by Instantiate shares the instance id).
+		// Orders the two colliders of a pair.
 		internal int serial;
 
 		private bool enabledField = true;
