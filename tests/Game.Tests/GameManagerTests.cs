@@ -126,28 +126,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AchievementsProgressToastAndUnlockTheTreadmill()
+		public void UnlockedAchievementsAreCountedKeptAndFiveOpenTheTreadmill()
 		{
 			StartBehindTheCheck();
-			Animator toast = Run.Find<Animator>("Toast");
-			Manager.IncrementAchievement("CgkIr9K-0tYNEAIQLA", 1, true);
-			Assert.Equal(1, Manager.AchievementProgress(Manager.AchievementGPGSId(0)));
-			Assert.Equal(10, Manager.AchievementCompletionValue("CgkIr9K-0tYNEAIQLA"));
-			Assert.Equal("ShowDetailed", toast.Triggers[^1]);
-			Assert.Equal("Ad watcher", Run.Find<TextMeshProUGUI>("Toast Detailed Title").text);
-			Assert.Equal("1 / 10", Run.Find<TextMeshProUGUI>("Toast Detailed Text").text);
-
-			Manager.UnlockAchievement("ACHIEVEMENT_ID_TOWER_ELITE_FEAT", false);
-			Assert.Single(toast.Triggers);
-			Manager.RuntimeAchievementProgress(true, false, false, false, 9);
-			Manager.RuntimeAchievementProgress(false, true, false, false, 24);
-			Assert.Equal(0, Manager.AchievementProgress("ACHIEVEMENT_ID_HOLES_IN_ONE_GAME"));
-			Manager.RuntimeAchievementProgress(true, false, false, false, 10);
-			Assert.Equal("ShowSimple", toast.Triggers[^1]);
-			Assert.Equal("10 holes in one game", Run.Find<TextMeshProUGUI>("Toast Title").text);
-			Manager.RuntimeAchievementProgress(false, true, false, false, 25);
-			Manager.RuntimeAchievementProgress(false, false, false, true, 1);
-			Assert.Equal(1, Manager.AchievementProgress("ACHIEVEMENT_ID_CHECKPOINTS"));
+			// Achievements a run moves are in PathfinderTests; here the count, its keeping and the treadmill.
+			foreach (string id in new[] { "ACHIEVEMENT_ID_TOWER_ELITE_FEAT", "ACHIEVEMENT_ID_HOLES_IN_ONE_GAME", "ACHIEVEMENT_ID_PICKUPS_IN_ONE_GAME" })
+				Manager.UnlockAchievement(id, false);
+			Assert.Empty(Run.Find<Animator>("Toast").Triggers);
 			Assert.Equal(3, Manager.UnlockedAchievements);
 
 			Run.Restart();
@@ -200,10 +185,9 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ColoursGoToMaterialsMeshButtonsAndThemedObjects()
+		public void ColoursGoToMaterialsAndThemedObjects()
 		{
 			StartBehindTheCheck();
-			Image meshButton = Make.Ui("Mesh Button", null, typeof(Image), typeof(BallMeshSelectionLocalColor)).GetComponent<Image>();
 			TextMeshProUGUI text = Make.Text("Themed Text", null);
 			text.color = new Color(1, 1, 1, 0.5f);
 			text.gameObject.AddComponent<LocalColor>();
@@ -226,13 +210,9 @@ namespace Game.Tests
 			Assert.Equal(green, Assets.Accent.color);
 			Assert.Equal(blue, Assets.WallA.color);
 			Assert.Equal(red, Assets.Background.color);
-			Assert.Equal(red, meshButton.color);
 			Run.Type("wait 0.1");
 			Assert.Equal(new Color(0, 0, 1, 0.5f), text.color);
 			Assert.Equal(green, particles.main.startColor.color);
-
-			Manager.ChangeBallMesh(3);
-			Assert.Same(Assets.BallMeshes[3], Manager.BallMesh);
 		}
 
 		[Fact]

@@ -136,26 +136,21 @@ namespace Game.Tests
 			Assert.Equal("ShowBonus", Get<Animator>("Games Played Switch").Triggers.Single());
 		}
 
-		[Fact]
-		public void AchievementsShowInTheMenuOrInPlayGamesWhenSignedIn()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void AchievementsShowInTheMenuOrInPlayGamesWhenSignedIn(bool signIn)
 		{
-			Menu(() =>
-			{
-				PlayerPrefs.SetInt("AchievementProgress0", 3);
-				PlayerPrefs.SetInt("AchievementProgress2", 100);
-			});
-			Tap("Statistics");
-			Assert.False(Get<Button>("Leaderboards").interactable);
+			Menu();
+			Tap(signIn ? "Sign In" : "No Thanks", "Statistics");
+			Assert.Equal(signIn, Get<Button>("Leaderboards").interactable);
 			Tap("Achievements");
-			Assert.True(Clickable("Achievements Menu"));
-			Assert.False(Clickable("Statistics Menu"));
-			Assert.Equal("Achievement Locked", Get<Image>("Achievement 1").sprite.name);
-			Assert.Equal(0.3f, Get<Image>("Achievement 1").color.a);
-			Assert.Equal(0.3f, Get<Image>("Achievement 1 Progress").fillAmount, 5);
-			Assert.Equal("Achievement 3", Get<Image>("Achievement 3").sprite.name);
-			Tap("Achievements Back", "Statistics Back", "Sign In", "Statistics", "Achievements", "Highscore Switch", "Highscore Leaderboard A", "Time Leaderboard");
-			Assert.False(Clickable("Achievements Menu"));
-			Assert.Equal(new[] { "achievements", "LEADERBOARD_ID_PATHFINDER_PLUS", "LEADERBOARD_ID_OVERALL_TIME" }, PlayGamesPlatform.Instance.Shown);
+			Assert.Equal(!signIn, Clickable("Achievements Menu"));
+			Assert.Equal(signIn, Clickable("Statistics Menu"));
+			if (signIn)
+				Tap("Highscore Switch", "Highscore Leaderboard A", "Time Leaderboard", "Leaderboards");
+			Assert.Equal(signIn ? new[] { "achievements", "LEADERBOARD_ID_PATHFINDER_PLUS", "LEADERBOARD_ID_OVERALL_TIME", "leaderboards" } : new string[0],
+				PlayGamesPlatform.Instance.Shown);
 		}
 
 		[Fact]
@@ -172,34 +167,43 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void CustomizationChoosesResetsAndRandomizesColoursAndMesh()
+		public void CustomizationChoosesResetsAndRandomizesColoursAndMeshForTheMenuAndTheLevels()
 		{
 			string[] keys = { "marbleColorA", "marbleColorB", "wallColorA", "wallColorB", "holeColor", "accentColor", "fxColor", "textColor", "backgroundColor" };
 			int[] standard = { 23, 5, 6, 24, 22, 22, 11, 12, 19 };
 			Menu();
 			Tap("Customization");
-			Assert.Equal(MenuScene.Palette(23), GameManager.INSTANCE.BallColorA);
-			Tap("Color A4");
-			Assert.Equal(MenuScene.Palette(3), GameManager.INSTANCE.BallColorA);
-			Assert.Equal(3, PlayerPrefs.GetInt("marbleColorA"));
-			Assert.Equal(1.4f, Obj("Color A4").transform.localScale.x);
-			Assert.False(Obj("Color A10").activeSelf);
-			Tap("Caroussel Right", "Color A10", "Caroussel Left");
-			Assert.Equal(9, PlayerPrefs.GetInt("backgroundColor"));
-			Assert.False(Obj("Color A10").activeSelf);
-			Tap("Reset");
-			Assert.Equal(MenuScene.Palette(23), GameManager.INSTANCE.BallColorA);
+			Assert.Equal(MenuScene.Palette(23), Get<Image>("Logo").color);
 			Run.Type("tap Randomize 1", "wait 0.3");
 			Assert.All(keys.Take(8), k => Assert.DoesNotContain(PlayerPrefs.GetInt(k, -1), new[] { -1, 9, 19, 29 }));
 			Run.Type("tap Reset 1", "wait 0.3");
 			Assert.Equal(standard, keys.Select(k => PlayerPrefs.GetInt(k)));
+			// Pressed for a few frames, as a finger does: a one-frame press right after a long one counts as long.
+			Assert.Equal("", Tap("Color A2") + Run.Type("tap Reset 0.1", "wait 0.3"));
+			Assert.Equal(MenuScene.Palette(23), GameManager.INSTANCE.BallColorA);
+			// Marble A tints the logo, the background particles and the mesh buttons; the text colour the titles.
+			Tap("Color A4", "Caroussel Right", "Color A10", "Caroussel Right", "Color B2", "Caroussel Left", "Caroussel Left");
+			Assert.Equal(3, PlayerPrefs.GetInt("marbleColorA"));
+			Assert.Equal(9, PlayerPrefs.GetInt("backgroundColor"));
+			Assert.Equal(1.4f, Obj("Color A4").transform.localScale.x);
+			Assert.False(Obj("Color A10").activeSelf);
+			Assert.Equal(MenuScene.Palette(3), Get<Image>("Logo").color);
+			Assert.Equal(MenuScene.Palette(3), Get<Image>("Ball Mesh A").color);
+			Assert.Equal(MenuScene.Palette(3), Get<ParticleSystem>("Background PFX").main.startColor.gradient.colorKeys.First().color);
+			Assert.Equal(MenuScene.Palette(11), Get<TextMeshProUGUI>("Highscore Title").color);
 			Tap("Ball Mesh C", "Customization Back");
-			Assert.Equal(Assets.BallMeshes[2], GameManager.INSTANCE.BallMesh);
 			Assert.Equal(1.2f, Obj("Ball Mesh C").transform.localScale.x);
 			Assert.Equal(1, PlayerPrefs.GetInt("customized"));
+
+			// The next start and its levels use them.
 			Run.Restart();
 			Enter();
-			Assert.Equal(Assets.BallMeshes[2], GameManager.INSTANCE.BallMesh);
+			Assert.Equal(MenuScene.Palette(3), Get<Image>("Logo").color);
+			Assert.Equal(MenuScene.Palette(11), Get<TextMeshProUGUI>("Highscore Title").color);
+			Tap("Play", "Pathfinder", "Easy");
+			Run.Type("wait 2");
+			Assert.Same(Assets.BallMeshes[2], Get<MeshFilter>("Ball").mesh);
+			Assert.Equal(MenuScene.Palette(3), Get<Renderer>("Ball").materials[0].color);
 		}
 
 		[Fact]

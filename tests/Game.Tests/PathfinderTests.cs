@@ -160,14 +160,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void RollingToTheFinishShowsTheRunAndSavesIt()
+		public void RollingToTheFinishFromTheMenuShowsSavesAndUnlocksTheRunAsTheMusicFollows()
 		{
-			Run.Start();
+			Run.Start(0, () =>
+			{
+				PlayerPrefs.SetInt("StarHighscoreArray01", 3);
+				PlayerPrefs.SetInt("TotalScoreArray0", 9000);
+			});
 			LocalizationManager.instance.LoadLocalizedText(0);
 			SceneManager.LoadNow(1);
 			Random.InitState(1);
-			Run.Type("wait 0.5", "tap Play", "wait 0.3", "tap Pathfinder", "wait 0.3", "tap Easy", "wait 3");
+			AudioSource music = Run.Find<AudioSource>("Music"), effects = Run.Find<AudioSource>("Effects");
+			Run.Type("wait 0.5", "tap Play", "wait 0.3", "tap Pathfinder", "wait 0.3", "tap Easy", "wait 0.02");
+			Assert.False(music.isPlaying);
+			Run.Type("wait 1");
 			Assert.Equal(2, SceneManager.LoadedScene);
+			Assert.Equal("Calibrating...", Text("Score"));
+			Assert.True(music.isPaused && effects.isPaused);
+			Run.Type("wait 2");
+			Assert.Equal("Game Music", music.clip.name);
+			Assert.True(music.isPlaying && effects.isPlaying);
 			Assert.Equal(750, Score);
 			GameObject ball = RollToTheFinish();
 			Assert.Equal("x2", Text("Score Addition"));
@@ -175,6 +187,7 @@ namespace Game.Tests
 			Assert.False(ball.activeSelf);
 			Assert.True(Clickable("Finish Menu"));
 			Assert.False(Clickable("HUD"));
+			Assert.True(music.isPaused && effects.isPaused);
 			int score = Score;
 			Assert.InRange(score, 751, 1499);
 			Assert.Equal(score.ToString(), Text("Finish Score"));
@@ -182,9 +195,27 @@ namespace Game.Tests
 			Assert.Equal("0", Text("Finish Holes"));
 			Assert.Matches("^00:[0-3][0-9]$", Text("Finish Time"));
 			Assert.Equal(3, Run.Find<Animator>("Finish Stars").GetInteger("Stars"));
-			Assert.Equal(score, GameManager.INSTANCE.HighscoreArray[0, 0]);
-			Assert.Equal(3, GameManager.INSTANCE.StarHighscoreArray[0, 0]);
-			Assert.Equal(1, GameManager.INSTANCE.GamesPlayedArray[0, 0]);
+
+			// Back in the menu the menu music plays and the run's stars and score open the bonus mode
+			// and the next difficulty; its statistics are kept to the next start.
+			Run.Type("tap To Menu", "wait 1.5");
+			Assert.Equal("Menu Music", music.clip.name);
+			Assert.True(music.isPlaying);
+			Assert.False(effects.isPlaying || effects.isPaused);
+			Run.Type("tap Play", "wait 0.3");
+			Assert.True(Run.Find<Button>("PathfinderPlus").interactable);
+			Run.Type("tap Pathfinder", "wait 0.3");
+			Assert.True(Run.Find<Button>("Medium").interactable);
+			Run.Restart();
+			LocalizationManager.instance.LoadLocalizedText(0);
+			SceneManager.LoadNow(1);
+			Run.Type("wait 0.5", "tap Statistics", "wait 0.3");
+			Assert.Equal(score.ToString(), Text("Highscore A Easy"));
+			Assert.Equal(3, Run.Find<Transform>("Stars A Easy").Cast<Transform>().Count(t => t.gameObject.activeSelf));
+			Assert.Equal("1", Text("Games Played A Easy"));
+			Assert.Equal(score.ToString(), Text("Overall Score"));
+			Assert.Equal("1", Text("Overall Games"));
+			Assert.Equal(9000 + score, GameManager.INSTANCE.TotalScoreArray[0]);
 			Assert.Empty(Engine.Errors);
 		}
 
@@ -230,7 +261,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void CheckpointFillsAndAFallReturnsThere()
+		public void CheckpointFillsAFallReturnsThereAndAchievementsMove()
 		{
 			Play(GameManager.EnumGameType.Pathfinder, GameManager.EnumDifficulty.Easy);
 			GameObject ball = GameObject.Find("Ball");
@@ -246,19 +277,54 @@ namespace Game.Tests
 			Assert.Equal(tile, Tile(GameObject.Find("Checkpoint Particle(Clone)").transform.position));
 			RollInto(ball, tile, hole);
 			Assert.Equal(new Vector3(tile.Item1, 0.3f, tile.Item2), ball.transform.position);
+
+			// The ad and the checkpoint count toward their achievements, the tenth fall of a run and
+			// its 25th pickup unlock theirs, and the achievements menu shows them.
+			GameManager manager = GameManager.INSTANCE;
+			Assert.Equal(1, manager.AchievementProgress("CgkIr9K-0tYNEAIQLA"));
+			Assert.Equal(1, manager.AchievementProgress("ACHIEVEMENT_ID_CHECKPOINTS"));
+			Assert.Equal("Ad watcher", Text("Toast Detailed Title"));
+			Assert.Equal("1 / 10", Text("Toast Detailed Text"));
+			for (int i = 1; i < 10; i++)
+			{
+				Assert.Equal(0, manager.AchievementProgress("ACHIEVEMENT_ID_HOLES_IN_ONE_GAME"));
+				RollInto(ball, tile, hole);
+			}
+			Assert.Equal(100, manager.AchievementProgress("ACHIEVEMENT_ID_HOLES_IN_ONE_GAME"));
+			Assert.Equal("10 holes in one game", Text("Toast Title"));
+			typeof(LevelManager).GetField("pickupCount", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(LevelManager.INSTANCE, 24);
+			int center = (int)Mathf.Round(Mathf.Sqrt(Children("Floor").Count())) / 2;
+			Steer(ball, Path(tile, (center, center)));
+			Run.Type("wait 5");
+			Assert.Equal(100, manager.AchievementProgress("ACHIEVEMENT_ID_PICKUPS_IN_ONE_GAME"));
+			Run.Type("tap Pause", "wait 0.6", "tap Menu", "wait 1.5", "tap Statistics", "wait 0.3", "tap Achievements", "wait 0.3");
+			Assert.Equal("Achievement Locked", Run.Find<Image>("Achievement 1").sprite.name);
+			Assert.Equal(0.3f, Run.Find<Image>("Achievement 1").color.a);
+			Assert.Equal(0.1f, Run.Find<Image>("Achievement 1 Progress").fillAmount, 5);
+			Assert.Equal(0.1f, Run.Find<Image>("Achievement 8 Progress").fillAmount, 5);
+			Assert.Equal("Achievement 6", Run.Find<Image>("Achievement 6").sprite.name);
+			Assert.Equal("Achievement 7", Run.Find<Image>("Achievement 7").sprite.name);
 			Assert.Empty(Engine.Errors);
 		}
 
 		[Fact]
 		public void ScoreIncreaseAdRaisesTheScoreAndTheMenuComesAfterAnInterstitial()
 		{
+			// A slow run: the clock starts as the ball leaves the start, and it earns no star.
 			Play(GameManager.EnumGameType.Pathfinder, GameManager.EnumDifficulty.Easy);
+			Run.Type("tilt 0.1 0", "wait 0.3", "tilt 0 0", "wait 80");
 			RollToTheFinish();
+			Animator stars = Run.Find<Animator>("Finish Stars");
+			Assert.Equal(0, stars.GetInteger("Stars"));
 			int score = Score;
 			Assert.Equal("", Run.Type("tap Score Increase", "wait 5"));
 			int raised = score + (int)(score * 0.05f + 750 / 2);
 			Assert.Equal(raised.ToString(), Text("Finish Score"));
 			Assert.Equal(raised, GameManager.INSTANCE.HighscoreArray[0, 0]);
+			Assert.InRange(stars.GetInteger("Stars"), 1, 3);
+			Assert.Equal(stars.GetInteger("Stars"), GameManager.INSTANCE.StarHighscoreArray[0, 0]);
+			Assert.Equal(stars.GetInteger("Stars"), GameManager.INSTANCE.OverallStars);
+			Assert.Equal(1, GameManager.INSTANCE.AchievementProgress("ACHIEVEMENT_ID_SPONSOR_OF_THE_MONTH"));
 			Assert.Contains("no active control", Run.Type("tap Score Increase"));
 			// After a rewarded ad no interstitial is shown.
 			Run.Type("tap To Menu", "wait 1");

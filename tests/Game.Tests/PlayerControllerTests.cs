@@ -1,3 +1,4 @@
+using System.Linq;
 using GameHost;
 using TMPro;
 using UnityEngine;
@@ -7,72 +8,46 @@ namespace Game.Tests
 {
 	public class PlayerControllerTests
 	{
-		private static TextMeshProUGUI score;
+		private static Rigidbody[] Balls() => Object.FindObjectsOfType<Ball>().Select(b => b.GetComponent<Rigidbody>()).ToArray();
 
-		/// <summary>
-		/// A controller as a game scene holds it, beside the level's manager; only the manager's
-		/// HUD texts, which the calibration shows, are set, and the manager is kept inactive.
-		/// </summary>
-		private static PlayerController Controller(float sensitivity = 5f)
+		// What the velocity of the lowest ball (PathfinderPlus stacks its balls at the start) gains in
+		// 0.1 s while the device is held tilted right and up from the level.
+		private static Vector3 Push()
 		{
-			Run.Start(before: () => PlayerPrefs.SetFloat("Sensitivity", sensitivity));
+			Rigidbody ball = Balls().OrderBy(b => b.position.y).First();
+			Run.Type("tilt 0.2 -0.4", "wait 0.05");
+			Vector3 before = ball.velocity;
+			Run.Type("wait 0.1", "tilt 0 -0.5");
+			return ball.velocity - before;
+		}
+
+		// The upside-down side, the turned board and the inversed controls of the double-sided types
+		// are in DoubleSidedTests.
+		[Theory]
+		[InlineData(GameManager.EnumGameType.Pathfinder)]
+		[InlineData(GameManager.EnumGameType.PathfinderPlus)]
+		[InlineData(GameManager.EnumGameType.Tower)]
+		[InlineData(GameManager.EnumGameType.TowerPlus)]
+		public void HeldTiltIsLevelAndTiltRollsTheBallsItsWayFasterAtAHigherSensitivity(GameManager.EnumGameType type)
+		{
+			Run.Start();
 			LocalizationManager.instance.LoadLocalizedText(0);
-			GameObject level = Make.Object("Level Manager", null);
-			level.SetActive(false);
-			score = Make.Text("Score", null, "0");
-			LevelManager.INSTANCE = level.AddComponent<LevelManager>()
-				.Set("scoreTextHUD", score)
-				.Set("scoreAdditionTextHUD", Make.Text("Score Addition", null))
-				.Set("scoreSubtractionTextHUD", Make.Text("Score Subtraction", null));
-			return Make.Object("Player Controller", null).AddComponent<PlayerController>();
-		}
-
-		private static Vector3 Gravity(float x, float y)
-		{
-			Player.Tilt(x, y);
-			Run.Type("wait 0.1");
-			return Physics.gravity;
-		}
-
-		private static void Near(Vector3 expected, Vector3 actual) =>
-			Assert.True((expected - actual).magnitude < 0.01f, "expected " + expected + ", got " + actual);
-
-		[Fact]
-		public void CalibrationTakesTheHeldTiltAsLevel()
-		{
-			PlayerController controller = Controller();
+			GameManager.INSTANCE.Gametype = type;
 			Player.Tilt(0f, -0.5f);
+			GameManager.INSTANCE.LoadScene(false, false);
 			Run.Type("wait 0.5");
-			Near(new Vector3(0f, -9.81f, 0f), Physics.gravity);
+			TextMeshProUGUI score = Run.Find<TextMeshProUGUI>("Score");
 			Assert.Equal("Calibrating...", score.text);
-			Assert.True(Run.Find<AudioSource>("Music").isPaused);
+			Run.Type("wait 1");
+			Assert.Matches("^[0-9]+$", score.text);
+			Assert.True((Physics.gravity - new Vector3(0f, -9.81f, 0f)).magnitude < 0.01f);
+			Assert.All(Balls(), b => Assert.True(new Vector3(b.velocity.x, 0f, b.velocity.z).magnitude < 0.01f));
 
-			Run.Type("wait 0.6");
-			Assert.Equal("0", score.text);
-			Assert.True(Run.Find<AudioSource>("Music").isPlaying);
-			Near(new Vector3(0f, -9.81f, 0f), Gravity(0f, -0.5f));
-			Near(new Vector3(0.2f * 14.715f, -9.81f, 0.5f * 14.715f), Gravity(0.2f, 0f));
-		}
-
-		[Fact]
-		public void TiltPullsAcrossEveryRotationSideAndInversion()
-		{
-			PlayerController controller = Controller(0f);
-			Run.Type("wait 1.1");
-			// Rotations 0 to 3 turn down from -y to -x, +y and +x; the right tilt turns with it.
-			Near(new Vector3(4.905f, -9.81f, 1.962f), Gravity(0.5f, 0.2f));
-			controller.PlayfieldRotation = 1;
-			Near(new Vector3(-9.81f, -4.905f, 1.962f), Gravity(0.5f, 0.2f));
-			controller.PlayfieldRotation = 2;
-			controller.PlayerOnSideA = false;
-			Near(new Vector3(-4.905f, 9.81f, 1.962f), Gravity(0.5f, 0.2f));
-			controller.PlayfieldRotation = 3;
-			Near(new Vector3(9.81f, 4.905f, 1.962f), Gravity(0.5f, 0.2f));
-			controller.ControlsInversed = true;
-			Near(new Vector3(9.81f, -4.905f, -1.962f), Gravity(0.5f, 0.2f));
-
-			controller.Sensitivity = 9f;
-			Near(new Vector3(9.81f, -0.5f * 18.639f, -0.2f * 18.639f), Gravity(0.5f, 0.2f));
+			Vector3 normal = Push();
+			Assert.True(normal.x > 0.1f && Mathf.Abs(normal.x / normal.z - 2f) < 0.1f, normal.ToString());
+			Assert.Equal("", Run.Type("tap Pause", "wait 0.6", "set Sensitivity 9", "tap Restart", "wait 1.5"));
+			Assert.True(Push().x > 1.2f * normal.x);
+			Assert.Empty(Engine.Errors);
 		}
 	}
 }

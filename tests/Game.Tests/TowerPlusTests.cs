@@ -9,9 +9,9 @@ namespace Game.Tests
 {
 	public class TowerPlusTests
 	{
-		private static void Play(GameManager.EnumDifficulty difficulty, int seed = 1)
+		private static void Play(GameManager.EnumDifficulty difficulty, int seed = 1, System.Action before = null)
 		{
-			Run.Start();
+			Run.Start(0, before);
 			LocalizationManager.instance.LoadLocalizedText(0);
 			GameManager.INSTANCE.Gametype = GameManager.EnumGameType.TowerPlus;
 			GameManager.INSTANCE.Difficulty = difficulty;
@@ -169,8 +169,33 @@ namespace Game.Tests
 				Assert.Equal(Field<int>("stars"), GameManager.INSTANCE.StarHighscoreArray[6, d]);
 				Assert.InRange(Field<int>("stars"), 1, 3);
 				Assert.Equal(1, GameManager.INSTANCE.GamesPlayedArray[6, d]);
+				// Below the top sensitivity a run without falls is no elite feat.
+				Assert.Equal(0, GameManager.INSTANCE.AchievementProgress("ACHIEVEMENT_ID_TOWER_ELITE_FEAT"));
 				Assert.Empty(Engine.Errors);
 			}
+		}
+
+		[Fact]
+		public void ARunWithoutFallsAtTheTopSensitivityIsTheEliteFeat()
+		{
+			Play(GameManager.EnumDifficulty.Easy, 1, () => PlayerPrefs.SetFloat("Sensitivity", 9f));
+			GameObject ball = GameObject.Find("Ball");
+			for (int run = 0; run < 2; run++)
+			{
+				// The first run falls off floor 0 once; the replay has no fall.
+				if (run == 0)
+					RollOff(ball, At((-1, 0)));
+				for (int k = 0; k < Floors - 1; k++)
+					Ride(ball, k);
+				ToTheConnector(ball);
+				Descend(ball, 0, int.MaxValue);
+				Run.Type("tilt 0 0", "wait 5");
+				Assert.True(LevelManager.INSTANCE.GameFinished);
+				Assert.Equal(1 - run, Field<int>("falls"));
+				Assert.Equal(100 * run, GameManager.INSTANCE.AchievementProgress("ACHIEVEMENT_ID_TOWER_ELITE_FEAT"));
+				Run.Type("tap Replay", "wait 2");
+			}
+			Assert.Empty(Engine.Errors);
 		}
 
 		[Fact]
