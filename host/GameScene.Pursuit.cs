@@ -46,7 +46,7 @@ namespace GameHost
 					.Set("trampolineParent", Make.Object("Trampolines", level.transform).transform);
 				managerFields["levelPursuit"] = generator;
 			}
-			generator.Set("floorTile", FloorTile(true))
+			generator.Set("floorTile", FloorTile(solid: true))
 				.Set("floorHole", PursuitHole())
 				.Set("wallA0", Wall("Level Wall A_0", 1f, 0.5f))
 				.Set("wallA1", Wall("Level Wall A_1", 1f, 0.5f))
@@ -74,7 +74,7 @@ namespace GameHost
 			GameObject hole = Make.Object("Floor Hole A", null, typeof(MeshRenderer));
 			hole.layer = 8;
 			hole.GetComponent<MeshRenderer>().material = Assets.Hole;
-			Rim(hole);
+			Rim(hole, 0.15f);
 			GameObject inside = Make.Object("Hole Collider", hole.transform, typeof(CapsuleCollider));
 			inside.tag = "FloorHole";
 			CapsuleCollider trigger = inside.GetComponent<CapsuleCollider>();
@@ -85,19 +85,6 @@ namespace GameHost
 			trigger.height = 1f;
 			inside.AddComponent<HoleColliderTrigger>();
 			return Engine.MakePrefab(hole);
-		}
-
-		/// <summary>A trampoline: the ball knows it by tag and bounces when it rolls onto it unturned.</summary>
-		private static GameObject Trampoline()
-		{
-			GameObject trampoline = Make.Object("Trampoline", null, typeof(MeshRenderer), typeof(BoxCollider));
-			trampoline.tag = "Trampolin";
-			trampoline.GetComponent<MeshRenderer>().material = Assets.Accent;
-			BoxCollider trigger = trampoline.GetComponent<BoxCollider>();
-			trigger.isTrigger = true;
-			trigger.center = new Vector3(0, 0.1f, 0);
-			trigger.size = new Vector3(0.6f, 0.1f, 0.6f);
-			return Engine.MakePrefab(trampoline);
 		}
 	}
 }

@@ -52,7 +52,7 @@ namespace Game.Tests
 
 		// What the ball keeps off: the tiles about to open and Pursuit's trampolines.
 		private static IEnumerable<(int, int)> Hazards() =>
-			PreHoles().Concat(Engine.SceneObjects().Where(g => g.name == "Trampoline(Clone)").Select(g => Tile(g.transform.position)));
+			PreHoles().Concat(Engine.SceneObjects().Where(g => g.name == "Trampolin(Clone)").Select(g => Tile(g.transform.position)));
 
 		// Each inner wall as the two tiles it parts, lower first.
 		private static HashSet<(int, int, int, int)> Walls() => new HashSet<(int, int, int, int)>(Children("Walls A").Select(w =>

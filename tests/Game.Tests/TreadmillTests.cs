@@ -79,7 +79,7 @@ namespace Game.Tests
 			Assert.Empty(Named("Tile Angle Edge(Clone)"));
 			Assert.True(ball.transform.position.y > 0f);
 			// From the 21st tile on, trampolines on the path.
-			Assert.NotEmpty(Named("Trampoline(Clone)"));
+			Assert.NotEmpty(Named("Trampolin(Clone)"));
 
 			// Left to roll on, the ball leaves the path; the level starts again and keeps the run.
 			int best = Fall();
