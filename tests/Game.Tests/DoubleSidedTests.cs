@@ -8,21 +8,12 @@ using Xunit;
 using TMPro;
 using Goal = System.Func<(int x, int z, bool a), bool>;
 
+using static Game.Tests.Run;
+
 namespace Game.Tests
 {
 	public class DoubleSidedTests
 	{
-		private static void Play(GameManager.EnumGameType type, GameManager.EnumDifficulty difficulty, int seed = 1)
-		{
-			Run.Start();
-			LocalizationManager.instance.LoadLocalizedText(0);
-			GameManager.INSTANCE.Gametype = type;
-			GameManager.INSTANCE.Difficulty = difficulty;
-			UnityEngine.Random.InitState(seed);
-			GameManager.INSTANCE.LoadScene(false, false);
-			Run.Type("wait 1.3");
-		}
-
 		/// <summary>From the menu: `before` writes what earlier runs left in PlayerPrefs.</summary>
 		private static GameObject FromTheMenu(string type, int seed, Action before = null)
 		{
@@ -35,17 +26,10 @@ namespace Game.Tests
 			return GameObject.Find("Ball");
 		}
 
-		private static IEnumerable<GameObject> Children(string parent) =>
-			GameObject.Find(parent).transform.Cast<Transform>().Select(t => t.gameObject);
-		private static (int, int) Tile(Vector3 p) => ((int)Mathf.Round(p.x), (int)Mathf.Round(p.z));
 		private static HashSet<(int, int)> Tiles(string parent, string name = "") =>
 			new HashSet<(int, int)>(Children(parent).Where(g => g.name.StartsWith(name)).Select(g => Tile(g.transform.position)));
-		private static string Text(string name) => Run.Find<TextMeshProUGUI>(name).text;
-		private static int Score => int.Parse(Text("Score"));
 		private static bool SideA => LevelManager.INSTANCE.PlayerOnSideA;
 		private static Transform Camera => GameObject.Find("Main Camera").transform;
-		private static T Field<T>(string name) => (T)typeof(LevelManager).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(LevelManager.INSTANCE);
-		private static string F(float v) => Mathf.Clamp(v, -0.4f, 0.4f).ToString(CultureInfo.InvariantCulture);
 		private static int Value(GameObject pickup) => pickup.name.StartsWith("Points500") ? 500 : 100;
 
 		// Tilting to the right of the screen and to its top pulls the ball that way, as the camera

@@ -12,6 +12,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
+using static Game.Tests.Run;
+
 namespace Game.Tests
 {
 	public class LocalizationTests
@@ -27,7 +29,6 @@ namespace Game.Tests
 			(T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
 		private static IEnumerable<LocalizedText> Texts() => Engine.SceneObjects().SelectMany(g => g.GetComponents<LocalizedText>());
-		private static string Text(string name) => Run.Find<TextMeshProUGUI>(name).text;
 		private static string Plain(string s) => Regex.Replace(s, "<[^>]*>", "");
 		private static string Tags(string s) => string.Join(" ", Regex.Matches(s, "<\\w+>").Select(m => m.Value).OrderBy(t => t));
 		private static string Src([CallerFilePath] string file = "") => Path.Combine(Path.GetDirectoryName(file), "..", "..", "src");

@@ -8,26 +8,12 @@ using TMPro;
 using UnityEngine.Advertisements;
 using UnityEngine.UI;
 
+using static Game.Tests.Run;
+
 namespace Game.Tests
 {
 	public class PathfinderTests
 	{
-		private static void Play(GameManager.EnumGameType type, GameManager.EnumDifficulty difficulty, int seed = 1)
-		{
-			Run.Start();
-			LocalizationManager.instance.LoadLocalizedText(0);
-			GameManager.INSTANCE.Gametype = type;
-			GameManager.INSTANCE.Difficulty = difficulty;
-			Random.InitState(seed);
-			GameManager.INSTANCE.LoadScene(false, false);
-			Run.Type("wait 1.3");
-		}
-
-		private static IEnumerable<GameObject> Children(string parent) =>
-			GameObject.Find(parent).transform.Cast<Transform>().Select(t => t.gameObject);
-
-		private static (int, int) Tile(Vector3 p) => ((int)Mathf.Round(p.x), (int)Mathf.Round(p.z));
-
 		private static HashSet<(int, int)> Holes() => new HashSet<(int, int)>(Children("Floor").Where(g => g.name.StartsWith("Floor Hole")).Select(g => Tile(g.transform.position)));
 
 		// Each inner wall as the two tiles it parts, lower first.
@@ -78,26 +64,6 @@ namespace Game.Tests
 			return path;
 		}
 
-		private static string F(float v) => Mathf.Clamp(v, -0.4f, 0.4f).ToString(CultureInfo.InvariantCulture);
-
-		// Tilts the device toward each tile of the path in turn, as a player steers.
-		private static void Steer(GameObject ball, IEnumerable<(int x, int z)> path)
-		{
-			Rigidbody body = ball.GetComponent<Rigidbody>();
-			(int, int) last = path.Last();
-			foreach (var (x, z) in path)
-			{
-				for (int i = 0; i < 100 && ball.activeInHierarchy; i++)
-				{
-					Vector3 d = new Vector3(x, 0, z) - ball.transform.position;
-					if (d.x * d.x + d.z * d.z < 0.04f && ((x, z) != last || body.velocity.magnitude < 0.1f))
-						break;
-					Run.Type("tilt " + F(0.5f * d.x - 0.25f * body.velocity.x) + " " + F(0.5f * d.z - 0.25f * body.velocity.z), "wait 0.05");
-				}
-			}
-			Run.Type("tilt 0 0");
-		}
-
 		// A floor tile the start reaches and the hole beside it (no wall between), the nearest the start.
 		private static ((int, int) tile, (int, int) hole) NextToHole()
 		{
@@ -116,10 +82,7 @@ namespace Game.Tests
 			Run.Type("tilt 0 0", "wait 1.5");
 		}
 
-		private static string Text(string name) => Run.Find<TextMeshProUGUI>(name).text;
-		private static int Score => int.Parse(Text("Score"));
 		private static bool Clickable(string menu) => Run.Find<CanvasGroup>(menu).interactable;
-		private static T Field<T>(string name) => (T)typeof(LevelManager).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(LevelManager.INSTANCE);
 		private static List<GameObject> Balls() => Engine.SceneObjects().Where(g => g.name == "Ball(Clone)").ToList();
 
 		private static GameObject RollToTheFinish()

@@ -9,21 +9,12 @@ using Xunit;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
+using static Game.Tests.Run;
+
 namespace Game.Tests
 {
 	public class PursuitTests
 	{
-		private static void Play(GameManager.EnumGameType type, GameManager.EnumDifficulty difficulty, int seed = 1)
-		{
-			Run.Start();
-			LocalizationManager.instance.LoadLocalizedText(0);
-			GameManager.INSTANCE.Gametype = type;
-			GameManager.INSTANCE.Difficulty = difficulty;
-			Random.InitState(seed);
-			GameManager.INSTANCE.LoadScene(false, false);
-			Run.Type("wait 1.3");
-		}
-
 		/// <summary>Chooses the game in the menu as a player does; PursuitPlus opens with Pursuit's stars.</summary>
 		private static void FromMenu(string type, int seed = 1)
 		{
@@ -38,10 +29,6 @@ namespace Game.Tests
 			Run.Type("wait 0.5", "tap Play", "wait 0.3", "tap " + type, "wait 0.3", "tap Easy", "wait 3");
 		}
 
-		private static IEnumerable<GameObject> Children(string parent) =>
-			GameObject.Find(parent).transform.Cast<Transform>().Select(t => t.gameObject);
-
-		private static (int, int) Tile(Vector3 p) => ((int)Mathf.Round(p.x), (int)Mathf.Round(p.z));
 		private static int Size => (int)Mathf.Round(Mathf.Sqrt(Children("Floor").Count() / 2));
 		private static IEnumerable<GameObject> Tiles => Children("Floor").Where(g => g.name == "Floor Tile A(Clone)");
 		private static HashSet<(int, int)> Open() => new HashSet<(int, int)>(Tiles.Where(g => g.layer == 8).Select(g => Tile(g.transform.position)));
@@ -88,8 +75,6 @@ namespace Game.Tests
 				path.Insert(0, back[path[0]]);
 			return path;
 		}
-
-		private static string F(float v) => Mathf.Clamp(v, -0.4f, 0.4f).ToString(CultureInfo.InvariantCulture);
 
 		/// <summary>
 		/// Rolls the ball toward a tile the level may move, tile by tile, choosing the way again at
@@ -330,8 +315,6 @@ namespace Game.Tests
 			Assert.Empty(Engine.Errors);
 		}
 
-		private static string Text(string name) => Run.Find<TextMeshProUGUI>(name).text;
-		private static int Score => int.Parse(Text("Score"));
 		private static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
 	}
 }

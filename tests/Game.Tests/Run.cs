@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using GameHost;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -51,5 +56,49 @@ namespace Game.Tests
 
 		public static T Find<T>(string name) where T : Component =>
 			GameObject.Find(name)?.GetComponent<T>();
+
+		/// <summary>Starts a level behind the genuine check, as the menu would choose it.</summary>
+		public static void Play(GameManager.EnumGameType type, GameManager.EnumDifficulty difficulty, int seed = 1)
+		{
+			Start();
+			LocalizationManager.instance.LoadLocalizedText(0);
+			GameManager.INSTANCE.Gametype = type;
+			GameManager.INSTANCE.Difficulty = difficulty;
+			UnityEngine.Random.InitState(seed);
+			GameManager.INSTANCE.LoadScene(false, false);
+			Type("wait 1.3");
+		}
+
+		public static IEnumerable<GameObject> Children(string parent) =>
+			GameObject.Find(parent).transform.Cast<Transform>().Select(t => t.gameObject);
+
+		public static (int, int) Tile(Vector3 p) => ((int)Mathf.Round(p.x), (int)Mathf.Round(p.z));
+
+		public static string Text(string name) => Find<TextMeshProUGUI>(name).text;
+
+		public static int Score => int.Parse(Text("Score"));
+
+		public static T Field<T>(string name) => (T)typeof(LevelManager).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(LevelManager.INSTANCE);
+
+		/// <summary>A tilt for the `tilt` command, kept to what a player holds.</summary>
+		public static string F(float v) => Mathf.Clamp(v, -0.4f, 0.4f).ToString(CultureInfo.InvariantCulture);
+
+		/// <summary>Tilts the device toward each tile of the path in turn, as a player steers.</summary>
+		public static void Steer(GameObject ball, IEnumerable<(int x, int z)> path)
+		{
+			Rigidbody body = ball.GetComponent<Rigidbody>();
+			(int, int) last = path.Last();
+			foreach (var (x, z) in path)
+			{
+				for (int i = 0; i < 100 && ball.activeInHierarchy; i++)
+				{
+					Vector3 d = new Vector3(x, 0, z) - ball.transform.position;
+					if (d.x * d.x + d.z * d.z < 0.04f && ((x, z) != last || body.velocity.magnitude < 0.1f))
+						break;
+					Type("tilt " + F(0.5f * d.x - 0.25f * body.velocity.x) + " " + F(0.5f * d.z - 0.25f * body.velocity.z), "wait 0.05");
+				}
+			}
+			Type("tilt 0 0");
+		}
 	}
 }

@@ -5,6 +5,8 @@ using UnityEngine;
 using Xunit;
 using TMPro;
 
+using static Game.Tests.Run;
+
 namespace Game.Tests
 {
 	public class TowerPlusTests
@@ -21,13 +23,8 @@ namespace Game.Tests
 		}
 
 		private static float S => LevelManager.INSTANCE.TowerBonusTileScale;
-		private static T Field<T>(string name) => (T)typeof(LevelManager).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(LevelManager.INSTANCE);
 		private static int Floors => Field<int>("totalFloors");
 		private static int OnFloor => Field<int>("playerOnFloor");
-		private static int Score => int.Parse(Run.Find<TextMeshProUGUI>("Score").text);
-		private static string F(float v) => Mathf.Clamp(v, -0.4f, 0.4f).ToString(CultureInfo.InvariantCulture);
-		private static IEnumerable<GameObject> Children(string parent) =>
-			GameObject.Find(parent).transform.Cast<Transform>().Select(t => t.gameObject);
 		private static (int, int) Cell(Vector3 p) => ((int)Mathf.Round(p.x / S), (int)Mathf.Round(p.z / S));
 		private static Vector3 At((int x, int z) c) => new Vector3(c.x * S, 0f, c.z * S);
 		// The tiles of a floor of the ascent, the connector tile with the top one, shown or not.

@@ -6,6 +6,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using TMPro;
 
+using static Game.Tests.Run;
+
 namespace Game.Tests
 {
 	public class TowerTests
@@ -23,8 +25,6 @@ namespace Game.Tests
 
 		private static IEnumerable<GameObject> Named(string prefix) =>
 			Engine.SceneObjects().Where(g => g.name.StartsWith(prefix));
-
-		private static (int, int) Tile(Vector3 p) => ((int)Mathf.Round(p.x), (int)Mathf.Round(p.z));
 
 		private static bool At(GameObject g, float y) => Mathf.Abs(g.transform.position.y - y) < 0.1f;
 
@@ -90,26 +90,6 @@ namespace Game.Tests
 			return Path(cells, new HashSet<(int, int, int, int)>(), (14, 14), (0, 0));
 		}
 
-		private static string F(float v) => Mathf.Clamp(v, -0.4f, 0.4f).ToString(CultureInfo.InvariantCulture);
-
-		// Tilts the device toward each cell of the path in turn, as a player steers.
-		private static void Steer(GameObject ball, IEnumerable<(int x, int z)> path)
-		{
-			Rigidbody body = ball.GetComponent<Rigidbody>();
-			(int, int) last = path.Last();
-			foreach (var (x, z) in path)
-			{
-				for (int i = 0; i < 100 && ball.activeInHierarchy; i++)
-				{
-					Vector3 d = new Vector3(x, 0, z) - ball.transform.position;
-					if (d.x * d.x + d.z * d.z < 0.04f && ((x, z) != last || body.velocity.magnitude < 0.1f))
-						break;
-					Run.Type("tilt " + F(0.5f * d.x - 0.25f * body.velocity.x) + " " + F(0.5f * d.z - 0.25f * body.velocity.z), "wait 0.05");
-				}
-			}
-			Run.Type("tilt 0 0");
-		}
-
 		// Across floor f to its lift, up to the catwalk, along it to the next lift and up to floor f + 1.
 		private static void Climb(GameObject ball, int f)
 		{
@@ -141,8 +121,6 @@ namespace Game.Tests
 				.Where(c => c.path != null).OrderBy(c => c.path.Count).Select(c => (c.tile, c.hole)).First();
 		}
 
-		private static int Score => int.Parse(Run.Find<TextMeshProUGUI>("Score").text);
-		private static T Field<T>(string name) => (T)typeof(LevelManager).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(LevelManager.INSTANCE);
 		private static int OnFloor => Field<int>("playerOnFloor");
 		private static Transform Cover => GameObject.Find("Tower Cover").transform;
 		private static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 0.05f, expected + " != " + actual);

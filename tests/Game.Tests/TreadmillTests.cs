@@ -7,12 +7,12 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
+using static Game.Tests.Run;
+
 namespace Game.Tests
 {
 	public class TreadmillTests
 	{
-		private static int Score => int.Parse(Run.Find<TextMeshProUGUI>("Score").text);
-		private static string F(float v) => Mathf.Clamp(v, -0.4f, 0.4f).ToString(CultureInfo.InvariantCulture);
 		private static IEnumerable<GameObject> Named(string name) => Engine.SceneObjects().Where(g => g.name == name && g.activeInHierarchy);
 
 		// The path as the level keeps it, oldest tile first.
