@@ -46,16 +46,7 @@ namespace Game.Tests
 		// ------------------------------------------------------------ the flat board
 
 		// Each inner wall of a face of the flat board as the two tiles it parts, lower first.
-		private static HashSet<(int, int, int, int)> Walls(string parent)
-		{
-			HashSet<(int, int, int, int)> walls = new HashSet<(int, int, int, int)>();
-			foreach (GameObject w in Children(parent))
-			{
-				var (x, z) = Tile(w.transform.position);
-				walls.Add(Mathf.Abs(w.transform.eulerAngles.y - 90f) < 1f ? (x, z, x + 1, z) : (x, z, x, z + 1));
-			}
-			return walls;
-		}
+		private static HashSet<(int, int, int, int)> Walls(string parent) => new HashSet<(int, int, int, int)>(Children(parent).Select(Parted));
 
 		private static bool Exit((int x, int z, bool a) s) => !s.a && (s.x == 6 || s.z == 6) && (s.x % 12 == 0 || s.z % 12 == 0);
 

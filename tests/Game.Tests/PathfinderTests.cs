@@ -17,52 +17,18 @@ namespace Game.Tests
 		private static HashSet<(int, int)> Holes() => new HashSet<(int, int)>(Children("Floor").Where(g => g.name.StartsWith("Floor Hole")).Select(g => Tile(g.transform.position)));
 
 		// Each inner wall as the two tiles it parts, lower first.
-		private static HashSet<(int, int, int, int)> Walls()
-		{
-			HashSet<(int, int, int, int)> walls = new HashSet<(int, int, int, int)>();
-			foreach (GameObject w in Children("Walls A"))
-			{
-				var (x, z) = Tile(w.transform.position);
-				walls.Add(Mathf.Abs(w.transform.eulerAngles.y - 90f) < 1f ? (x, z, x + 1, z) : (x, z, x, z + 1));
-			}
-			return walls;
-		}
+		private static HashSet<(int, int, int, int)> Walls() => new HashSet<(int, int, int, int)>(Children("Walls A").Select(Parted));
 
 		// How the ball can roll from `from`: each tile it reaches and the tile before it on the way.
 		private static Dictionary<(int, int), (int, int)> Reach((int, int) from)
 		{
 			int size = (int)Mathf.Round(Mathf.Sqrt(Children("Floor").Count()));
 			HashSet<(int, int)> holes = Holes();
-			HashSet<(int, int, int, int)> walls = Walls();
-			Dictionary<(int, int), (int, int)> back = new Dictionary<(int, int), (int, int)> { [from] = from };
-			Queue<(int, int)> open = new Queue<(int, int)>();
-			open.Enqueue(from);
-			while (open.Count > 0)
-			{
-				var (x, z) = open.Dequeue();
-				foreach (var (nx, nz) in new[] { (x + 1, z), (x - 1, z), (x, z + 1), (x, z - 1) })
-				{
-					if (nx < 0 || nz < 0 || nx >= size || nz >= size || holes.Contains((nx, nz)) || back.ContainsKey((nx, nz))
-						|| walls.Contains((Mathf.Min(x, nx), Mathf.Min(z, nz), Mathf.Max(x, nx), Mathf.Max(z, nz))))
-						continue;
-					back[(nx, nz)] = (x, z);
-					open.Enqueue((nx, nz));
-				}
-			}
-			return back;
+			return Run.Reach(from, t => t.Item1 >= 0 && t.Item2 >= 0 && t.Item1 < size && t.Item2 < size && !holes.Contains(t), Walls());
 		}
 
 		// The tiles from `from` to `to` that the ball can roll along: no hole, no wall between.
-		private static List<(int, int)> Path((int, int) from, (int, int) to)
-		{
-			Dictionary<(int, int), (int, int)> back = Reach(from);
-			if (!back.ContainsKey(to))
-				return null;
-			List<(int, int)> path = new List<(int, int)> { to };
-			while (path[0] != from)
-				path.Insert(0, back[path[0]]);
-			return path;
-		}
+		private static List<(int, int)> Path((int, int) from, (int, int) to) => Run.WayTo(Reach(from), from, to);
 
 		// A floor tile the start reaches and the hole beside it (no wall between), the nearest the start.
 		private static ((int, int) tile, (int, int) hole) NextToHole()

@@ -42,38 +42,13 @@ namespace Game.Tests
 			PreHoles().Concat(Engine.SceneObjects().Where(g => g.name == "Trampolin(Clone)").Select(g => Tile(g.transform.position)));
 
 		// Each inner wall as the two tiles it parts, lower first.
-		private static HashSet<(int, int, int, int)> Walls() => new HashSet<(int, int, int, int)>(Children("Walls A").Select(w =>
-		{
-			var (x, z) = Tile(w.transform.position);
-			return Mathf.Abs(w.transform.eulerAngles.y - 90f) < 1f ? (x, z, x + 1, z) : (x, z, x, z + 1);
-		}));
+		private static HashSet<(int, int, int, int)> Walls() => new HashSet<(int, int, int, int)>(Children("Walls A").Select(Parted));
 
 		// The tiles from `from` to `to` the ball can roll along, around the blocked ones.
 		private static List<(int, int)> Path((int, int) from, (int, int) to, HashSet<(int, int)> blocked)
 		{
 			int size = Size;
-			HashSet<(int, int, int, int)> walls = Walls();
-			Dictionary<(int, int), (int, int)> back = new Dictionary<(int, int), (int, int)> { [from] = from };
-			Queue<(int, int)> open = new Queue<(int, int)>();
-			open.Enqueue(from);
-			while (open.Count > 0 && !back.ContainsKey(to))
-			{
-				var (x, z) = open.Dequeue();
-				foreach (var (nx, nz) in new[] { (x + 1, z), (x - 1, z), (x, z + 1), (x, z - 1) })
-				{
-					if (nx < 0 || nz < 0 || nx >= size || nz >= size || blocked.Contains((nx, nz)) || back.ContainsKey((nx, nz))
-						|| walls.Contains((Mathf.Min(x, nx), Mathf.Min(z, nz), Mathf.Max(x, nx), Mathf.Max(z, nz))))
-						continue;
-					back[(nx, nz)] = (x, z);
-					open.Enqueue((nx, nz));
-				}
-			}
-			if (!back.ContainsKey(to))
-				return null;
-			List<(int, int)> path = new List<(int, int)> { to };
-			while (path[0] != from)
-				path.Insert(0, back[path[0]]);
-			return path;
+			return Run.WayTo(Run.Reach(from, t => t.Item1 >= 0 && t.Item2 >= 0 && t.Item1 < size && t.Item2 < size && !blocked.Contains(t), Walls()), from, to);
 		}
 
 		/// <summary>

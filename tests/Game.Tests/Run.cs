@@ -80,6 +80,45 @@ namespace Game.Tests
 
 		public static T Field<T>(string name) => (T)typeof(LevelManager).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(LevelManager.INSTANCE);
 
+		/// <summary>The two tiles an inner wall parts, lower first.</summary>
+		public static (int, int, int, int) Parted(GameObject wall)
+		{
+			var (x, z) = Tile(wall.transform.position);
+			return Mathf.Abs(wall.transform.eulerAngles.y - 90f) < 1f ? (x, z, x + 1, z) : (x, z, x, z + 1);
+		}
+
+		/// <summary>How the ball can roll from `from` over the tiles `open` lets it, no wall between: each tile it reaches and the tile before it.</summary>
+		public static Dictionary<(int, int), (int, int)> Reach((int, int) from, Func<(int, int), bool> open, HashSet<(int, int, int, int)> walls)
+		{
+			Dictionary<(int, int), (int, int)> back = new Dictionary<(int, int), (int, int)> { [from] = from };
+			Queue<(int, int)> queue = new Queue<(int, int)>();
+			queue.Enqueue(from);
+			while (queue.Count > 0)
+			{
+				var (x, z) = queue.Dequeue();
+				foreach (var (nx, nz) in new[] { (x + 1, z), (x - 1, z), (x, z + 1), (x, z - 1) })
+				{
+					if (!open((nx, nz)) || back.ContainsKey((nx, nz))
+						|| walls.Contains((Mathf.Min(x, nx), Mathf.Min(z, nz), Mathf.Max(x, nx), Mathf.Max(z, nz))))
+						continue;
+					back[(nx, nz)] = (x, z);
+					queue.Enqueue((nx, nz));
+				}
+			}
+			return back;
+		}
+
+		/// <summary>The tiles from `from` to `to` along the ways Reach found, null if it found none.</summary>
+		public static List<(int, int)> WayTo(Dictionary<(int, int), (int, int)> back, (int, int) from, (int, int) to)
+		{
+			if (!back.ContainsKey(to))
+				return null;
+			List<(int, int)> path = new List<(int, int)> { to };
+			while (path[0] != from)
+				path.Insert(0, back[path[0]]);
+			return path;
+		}
+
 		/// <summary>A tilt for the `tilt` command, kept to what a player holds.</summary>
 		public static string F(float v) => Mathf.Clamp(v, -0.4f, 0.4f).ToString(CultureInfo.InvariantCulture);
 

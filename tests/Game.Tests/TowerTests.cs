@@ -37,42 +37,12 @@ namespace Game.Tests
 			Named(prefix).Where(g => At(g, y)).Select(g => g.layer).Distinct().ToArray();
 
 		// Each inner wall of a floor as the two tiles it parts, lower first.
-		private static HashSet<(int, int, int, int)> Walls(float y)
-		{
-			HashSet<(int, int, int, int)> walls = new HashSet<(int, int, int, int)>();
-			foreach (GameObject w in Named("Level Wall A").Where(g => At(g, y)))
-			{
-				var (x, z) = Tile(w.transform.position);
-				walls.Add(Mathf.Abs(w.transform.eulerAngles.y - 90f) < 1f ? (x, z, x + 1, z) : (x, z, x, z + 1));
-			}
-			return walls;
-		}
+		private static HashSet<(int, int, int, int)> Walls(float y) =>
+			new HashSet<(int, int, int, int)>(Named("Level Wall A").Where(g => At(g, y)).Select(Parted));
 
 		// The cells from `from` to `to` that the ball can roll along, none if there is no way.
-		private static List<(int, int)> Path(HashSet<(int, int)> cells, HashSet<(int, int, int, int)> walls, (int, int) from, (int, int) to)
-		{
-			Dictionary<(int, int), (int, int)> back = new Dictionary<(int, int), (int, int)> { [from] = from };
-			Queue<(int, int)> open = new Queue<(int, int)>();
-			open.Enqueue(from);
-			while (open.Count > 0)
-			{
-				var (x, z) = open.Dequeue();
-				foreach (var (nx, nz) in new[] { (x + 1, z), (x - 1, z), (x, z + 1), (x, z - 1) })
-				{
-					if (!cells.Contains((nx, nz)) || back.ContainsKey((nx, nz))
-						|| walls.Contains((Mathf.Min(x, nx), Mathf.Min(z, nz), Mathf.Max(x, nx), Mathf.Max(z, nz))))
-						continue;
-					back[(nx, nz)] = (x, z);
-					open.Enqueue((nx, nz));
-				}
-			}
-			if (!back.ContainsKey(to))
-				return null;
-			List<(int, int)> path = new List<(int, int)> { to };
-			while (path[0] != from)
-				path.Insert(0, back[path[0]]);
-			return path;
-		}
+		private static List<(int, int)> Path(HashSet<(int, int)> cells, HashSet<(int, int, int, int)> walls, (int, int) from, (int, int) to) =>
+			Run.WayTo(Run.Reach(from, cells.Contains, walls), from, to);
 
 		// Floor f from the lift in its entry corner to `to` (the far corner: its lift or the finish).
 		private static List<(int, int)> FloorPath(int f, (int, int) to)
