@@ -13,26 +13,33 @@ namespace GameHost
 			GameObject level = Make.Object("Level", null);
 			GameObject floor = Make.Object("Floor", level.transform, typeof(BoxCollider));
 			floor.layer = 10;
-			GameObject wallsA = Make.Object("Walls A", level.transform);
-			GameObject outerWalls = Make.Object("Outer Walls", level.transform);
-			GameObject finish = Finish();
 
 			LevelPathfinder generator = level.AddComponent<LevelPathfinder>();
-			generator.Set("floorTile", FloorTile())
-				.Set("floorHole", FloorHole())
+			Maze(generator, floor, FloorTile(), FloorHole());
+			managerFields["levelPathfinder"] = generator;
+		}
+
+		/// <summary>
+		/// What the maze levels (LevelPathfinder, LevelPursuit, LevelPursuitBonus) name alike: the
+		/// tile and hole, the walls under their parents, the x2 pickup and the finish.
+		/// </summary>
+		private static void Maze(MonoBehaviour generator, GameObject floor, GameObject floorTile, GameObject floorHole)
+		{
+			Transform level = generator.transform;
+			GameObject finish = Finish();
+			generator.Set("floorTile", floorTile)
+				.Set("floorHole", floorHole)
 				.Set("wallA0", Wall("Level Wall A_0", 1f, 0.5f))
 				.Set("wallA1", Wall("Level Wall A_1", 1f, 0.5f))
 				.Set("wallA2", Wall("Level Wall A_2", 1f, 0.5f))
 				.Set("wallA3", Wall("Level Wall A_3", 1f, 0.5f))
 				.Set("wallOuter", Wall("Level Wall Outer A", 1.2f, 0.55f))
 				.Set("floor", floor)
-				.Set("wallsA", wallsA)
-				.Set("outerWallsParent", outerWalls.transform)
+				.Set("wallsA", Make.Object("Walls A", level))
+				.Set("outerWallsParent", Make.Object("Outer Walls", level).transform)
 				.Set("finish", finish)
 				.Set("throughHolePFX", Engine.MakePrefab(Particle("Through Hole PFX", null)))
 				.Set("scoreMulti2x", Pickup("ScoreMulti2x"));
-
-			managerFields["levelPathfinder"] = generator;
 			managerFields["finishParticle"] = finish.GetComponent<ParticleSystem>();
 		}
 

@@ -16,9 +16,6 @@ namespace GameHost
 			// The level adds the floor's collider for position checks; on layer 8 the ball passes it.
 			GameObject floor = Make.Object("Floor", level.transform);
 			floor.layer = 8;
-			GameObject wallsA = Make.Object("Walls A", level.transform);
-			GameObject outerWalls = Make.Object("Outer Walls", level.transform);
-			GameObject finish = Finish();
 			GameObject preHole = Particle("Pre Hole", null);
 			GameObject postHole = Particle("Post Hole", null);
 			GameObject pickup = Particle("Post Hole Pickup", postHole.transform);
@@ -46,21 +43,7 @@ namespace GameHost
 					.Set("trampolineParent", Make.Object("Trampolines", level.transform).transform);
 				managerFields["levelPursuit"] = generator;
 			}
-			generator.Set("floorTile", FloorTile(solid: true))
-				.Set("floorHole", PursuitHole())
-				.Set("wallA0", Wall("Level Wall A_0", 1f, 0.5f))
-				.Set("wallA1", Wall("Level Wall A_1", 1f, 0.5f))
-				.Set("wallA2", Wall("Level Wall A_2", 1f, 0.5f))
-				.Set("wallA3", Wall("Level Wall A_3", 1f, 0.5f))
-				.Set("wallOuter", Wall("Level Wall Outer A", 1.2f, 0.55f))
-				.Set("floor", floor)
-				.Set("wallsA", wallsA)
-				.Set("outerWallsParent", outerWalls.transform)
-				.Set("finish", finish)
-				.Set("throughHolePFX", Engine.MakePrefab(Particle("Through Hole PFX", null)))
-				.Set("scoreMulti2x", Pickup("ScoreMulti2x"));
-
-			managerFields["finishParticle"] = finish.GetComponent<ParticleSystem>();
+			Maze(generator, floor, FloorTile(solid: true), PursuitHole());
 			return generator;
 		}
 
