@@ -175,13 +175,13 @@ namespace GameHost
 				if (stars.GetInteger("Stars") > 0)
 					stars.Enter("Stars");
 			});
-			Label("Finish Score Label", finishMenu.transform, "Score", "score");
+			Make.Localized("Finish Score Label", finishMenu.transform, "Score", "score");
 			TextMeshProUGUI scoreFinish = Make.Text("Finish Score", finishMenu.transform);
 			TextMeshProUGUI highscoreLabel = Make.Text("Last Highscore Label", finishMenu.transform, "Highscore");
 			TextMeshProUGUI highscoreFinish = Make.Text("Last Highscore", finishMenu.transform);
-			Label("Finish Holes Label", finishMenu.transform, "Holes", "holes");
+			Make.Localized("Finish Holes Label", finishMenu.transform, "Holes", "holes");
 			TextMeshProUGUI holesFinish = Make.Text("Finish Holes", finishMenu.transform);
-			Label("Finish Time Label", finishMenu.transform, "Time", "time");
+			Make.Localized("Finish Time Label", finishMenu.transform, "Time", "time");
 			TextMeshProUGUI timeFinish = Make.Text("Finish Time", finishMenu.transform);
 
 			// The fade to black before a new level: its state tagged NewGame builds the new level,
@@ -221,7 +221,7 @@ namespace GameHost
 				hideMenus();
 			});
 			MenuButton("Menu", pauseMenu, "menu", buttons.BackToMenu);
-			Options(pauseMenu.transform);
+			Make.OptionSliders(pauseMenu.transform, (name, key) => Make.Localized(name + " Label", pauseMenu.transform, name, key));
 
 			MenuButton("Replay", finishMenu, "replay", () =>
 			{
@@ -350,39 +350,6 @@ namespace GameHost
 			button.onClick.AddListener(checkpoint.ButtonClick);
 		}
 
-		/// <summary>Sensitivity and volume sliders; each shows its value in its first text.</summary>
-		private static void Options(Transform menu)
-		{
-			Slider sensitivity = Slider("Sensitivity", menu, 9f, "sensitivity");
-			SensitivitySlider sensitivityScript = sensitivity.gameObject.AddComponent<SensitivitySlider>();
-			sensitivity.onValueChanged.AddListener(sensitivityScript.SensitivityChange);
-			foreach (string name in new[] { "Music Volume", "Effects Volume" })
-			{
-				Slider volume = Slider(name, menu, 10f, name == "Music Volume" ? "musicVolume" : "effectsVolume");
-				VolumeSlider volumeScript = volume.gameObject.AddComponent<VolumeSlider>();
-				volumeScript.Set(name == "Music Volume" ? "musicVolume" : "sfxVolume", true);
-				volume.onValueChanged.AddListener(volumeScript.VolumeChange);
-			}
-		}
-
-		private static Slider Slider(string name, Transform parent, float max, string key)
-		{
-			Label(name + " Label", parent, name, key);
-			Slider slider = Make.Ui(name, parent).AddComponent<Slider>();
-			slider.maxValue = max;
-			slider.wholeNumbers = true;
-			Make.Text(name + " Value", slider.transform);
-			return slider;
-		}
-
-		/// <summary>A text whose words come from the language file.</summary>
-		private static TextMeshProUGUI Label(string name, Transform parent, string text, string key)
-		{
-			TextMeshProUGUI label = Make.Text(name, parent, text);
-			label.gameObject.AddComponent<LocalizedText>().Set("key", key);
-			return label;
-		}
-
 		/// <summary>
 		/// A menu: hidden until MakeVisible makes it visible and clickable; the finish menu's FadeIn
 		/// shows it before it takes taps.
@@ -394,14 +361,14 @@ namespace GameHost
 			Animator animator = menu.GetComponent<Animator>();
 			animator.Declare("FadeIn", "FadedIn", length: 0.25f, clip: () => group.alpha = 1f);
 			animator.Declare("MakeVisible", "Visible", length: 0.2f, clip: () => Make.Shown(group, true));
-			Label(name + " Title", menu.transform, title, key);
+			Make.Localized(name + " Title", menu.transform, title, key);
 			return menu;
 		}
 
 		private static Button MenuButton(string name, GameObject menu, string key, Action onClick)
 		{
 			Button button = Make.Button(name, menu.transform, onClick);
-			Label(name + " Text", button.transform, name, key);
+			Make.Localized(name + " Text", button.transform, name, key);
 			return button;
 		}
 

@@ -385,18 +385,7 @@ namespace GameHost
 			template.SetActive(false);
 			language.GetComponent<DropDownSizer>().Set("templateRect", templateRect);
 
-			foreach (string name in new[] { "Music Volume", "Effects Volume" })
-			{
-				Title(name + " Title", t, Key(name));
-				Slider slider = Slider(name, t, 10f, true);
-				Make.Text(name + " Value", slider.transform);
-				VolumeSlider volume = slider.gameObject.AddComponent<VolumeSlider>().Set(name == "Music Volume" ? "musicVolume" : "sfxVolume", true);
-				slider.onValueChanged.AddListener(volume.VolumeChange);
-			}
-			Title("Sensitivity Title", t, "sensitivity");
-			Slider sensitivity = Slider("Sensitivity", t, 9f, true);
-			Make.Text("Sensitivity Value", sensitivity.transform);
-			sensitivity.onValueChanged.AddListener(sensitivity.gameObject.AddComponent<SensitivitySlider>().SensitivityChange);
+			Make.OptionSliders(t, (name, key) => Title(name + " Title", t, key));
 
 			Interact interact = options.AddComponent<Interact>().Set("buttonClick", options.GetComponentInParent<AudioSource>());
 			Label(Make.Button("Rate", t, interact.RateApp), "rateApp").gameObject.AddComponent<ScrollViewButton>();
@@ -479,16 +468,16 @@ namespace GameHost
 		/// <summary>Gives a button its localized label, named after it.</summary>
 		private static Button Label(Button button, string key)
 		{
-			Make.Text(button.name + " Text", button.transform, button.name).gameObject.AddComponent<LocalizedText>().Set("key", key);
+			Make.Localized(button.name + " Text", button.transform, button.name, key);
 			return button;
 		}
 
 		/// <summary>A localized heading in the theme's text colour.</summary>
 		private static LocalizedText Title(string name, Transform parent, string key)
 		{
-			GameObject title = Make.Text(name, parent).gameObject;
-			title.AddComponent<LocalColor>();
-			return title.AddComponent<LocalizedText>().Set("key", key);
+			LocalizedText title = Make.Localized(name, parent, "", key);
+			title.gameObject.AddComponent<LocalColor>();
+			return title;
 		}
 
 		private static Slider Slider(string name, Transform parent, float max, bool wholeNumbers = false)
