@@ -97,10 +97,10 @@ namespace GameHost
 			difficultyMarkers.SetActive(false);
 			markers.Set("playBtnMarker", playMarker).Set("GametypeMarkers", gametypeMarkers).Set("DifficultyMarkers", difficultyMarkers);
 
-			// The load screen: once it fades in, its state tagged LoadLevel loads the chosen level.
+			// The load screen: its fade shows it from the first frame, while its state tagged LoadLevel loads the chosen level.
 			GameObject loadScreen = Make.Panel("Load Screen", overlay.transform);
 			Animator loadAnimator = loadScreen.GetComponent<Animator>();
-			loadAnimator.Declare("FadeIn", "LoadLevel", "LoadLevel", behaviour: new LoadScreen(), length: 0.25f,
+			loadAnimator.Declare("FadeIn", "LoadLevel", "LoadLevel", behaviour: new LoadScreen(),
 				clip: () => Make.Shown(loadScreen.GetComponent<CanvasGroup>(), true));
 
 			// Game types: the originals, their bonus modes (label, icon, star slider) and the

@@ -239,6 +239,8 @@ namespace UnityEngine
 		/// <summary>Runs one frame of dt seconds of real time.</summary>
 		public static void Frame(float dt)
 		{
+			// What a tap destroyed between frames is gone before this frame's physics, as in Unity.
+			ProcessDestroys();
 			Time.unscaledDeltaTime = dt;
 			Time.realtimeSinceStartup += dt;
 			RunStarts();

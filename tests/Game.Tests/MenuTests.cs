@@ -97,6 +97,7 @@ namespace Game.Tests
 			Assert.False(Get<AudioSource>("Music").isPlaying);
 			Assert.True(bar.gameObject.activeSelf);
 			Assert.InRange(bar.value, 0.3f, 0.9f);
+			Assert.Equal(1f, Get<CanvasGroup>("Load Screen").alpha);
 			Run.Type("wait 0.5");
 			Assert.Equal(4, SceneManager.LoadedScene);
 			Assert.Equal(GameManager.EnumGameType.Tower, GameManager.INSTANCE.Gametype);

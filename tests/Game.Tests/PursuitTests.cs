@@ -290,6 +290,20 @@ namespace Game.Tests
 			Assert.Empty(Engine.Errors);
 		}
 
+		[Fact]
+		public void NewLevelWhileTheStartHoleIsOpenLeavesTheBallRolling()
+		{
+			Play(GameManager.EnumGameType.Pursuit, GameManager.EnumDifficulty.Easy);
+			GameObject ball = GameObject.Find("Ball");
+			Run.Type("tilt 0.2 0", "wait 0.3", "tilt 0 0");
+			for (int i = 0; i < 100 && !Open().Contains((0, 0)); i++)
+				Run.Type("wait 0.05");
+			Assert.Contains((0, 0), Open());
+			Run.Type("tap Pause", "wait 0.6", "tap New Level", "wait 1.5", "tilt 0.2 0", "wait 0.5");
+			Assert.True(ball.GetComponent<Rigidbody>().velocity.x > 0.5f);
+			Assert.Empty(Engine.Errors);
+		}
+
 		private static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
 	}
 }
