@@ -152,15 +152,17 @@ namespace GameHost
 			// A fade over the level before the menus; at its end the screenshot is read and the menu
 			// made clickable (animation events).
 			GameObject menuFade = Make.Panel("Menu Fade", canvas);
+			menuFade.AddComponent<AnimationFPSHandler>().Set("inGame", true);
 			Animator menuFadeAnimator = menuFade.GetComponent<Animator>();
 			AnimationFinishedListener fadeListener = menuFade.AddComponent<AnimationFinishedListener>();
 			MakeMenuVisible makeMenuVisible = menuFade.AddComponent<MakeMenuVisible>();
-			menuFadeAnimator.Declare("FadeIn", "FadedIn", length: 0.3f, clip: () =>
+			Fade(menuFadeAnimator, "FadeIn", "FadedIn", 0.3f, () =>
 			{
 				Make.Shown(menuFade.GetComponent<CanvasGroup>(), true);
 				fadeListener.FadeInFinished();
 				makeMenuVisible.MakeVisible();
 			});
+			Fade(menuFadeAnimator, "FadeOut", "FadedOut", 0f, () => Make.Shown(menuFade.GetComponent<CanvasGroup>(), false));
 
 			GameObject pauseMenu = Menu("Pause Menu", canvas, "Paused", "paused");
 			GameObject finishMenu = Menu("Finish Menu", canvas, "Finished", "finished");
@@ -169,7 +171,7 @@ namespace GameHost
 			Animator stars = Make.Ui("Finish Stars", finishMenu.transform, typeof(Animator)).GetComponent<Animator>();
 			stars.Enter("Idle");
 			// Stars once shown stay shown, out of Idle, until the next finish clears them.
-			finishAnimator.Declare("FadeOut", "FadedOut", clip: () =>
+			Fade(finishAnimator, "FadeOut", "FadedOut", 0f, () =>
 			{
 				Make.Shown(finishMenu.GetComponent<CanvasGroup>(), false);
 				if (stars.GetInteger("Stars") > 0)
@@ -352,17 +354,34 @@ namespace GameHost
 
 		/// <summary>
 		/// A menu: hidden until MakeVisible makes it visible and clickable; the finish menu's FadeIn
-		/// shows it before it takes taps.
+		/// shows it before it takes taps. Its fades in and out tell the in-game frame-rate handler.
 		/// </summary>
 		private static GameObject Menu(string name, Transform canvas, string title, string key)
 		{
 			GameObject menu = Make.Panel(name, canvas);
+			menu.AddComponent<AnimationFPSHandler>().Set("inGame", true);
 			CanvasGroup group = menu.GetComponent<CanvasGroup>();
 			Animator animator = menu.GetComponent<Animator>();
-			animator.Declare("FadeIn", "FadedIn", length: 0.25f, clip: () => group.alpha = 1f);
+			Fade(animator, "FadeIn", "FadedIn", 0.25f, () => group.alpha = 1f);
+			Fade(animator, "FadeOut", "FadedOut", 0f, () => Make.Shown(group, false));
 			animator.Declare("MakeVisible", "Visible", length: 0.2f, clip: () => Make.Shown(group, true));
 			Make.Localized(name + " Title", menu.transform, title, key);
 			return menu;
+		}
+
+		/// <summary>A clip of `length` seconds whose animation events tell the frame-rate handler its start and end; its effect comes at the end.</summary>
+		private static void Fade(Animator animator, string trigger, string state, float length, Action effect)
+		{
+			AnimationFPSHandler fps = animator.GetComponent<AnimationFPSHandler>();
+			animator.Declare(trigger, state, clip: () =>
+			{
+				fps.AnimationStart();
+				Engine.After(length, () =>
+				{
+					effect();
+					fps.AnimationFinish();
+				});
+			});
 		}
 
 		private static Button MenuButton(string name, GameObject menu, string key, Action onClick)

@@ -127,6 +127,7 @@ public class FPSManager : MonoBehaviour
         tempAnimFPS = 0;
         tempScrollFPS = 0;
         tempEffectsFPS = 0;
+        inGameMenuActive = false;
         if (toMenu)
         {
             Application.targetFrameRate = menuBaseFPS;

@@ -159,11 +159,14 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>
+    /// Each load of the menu or a game scene, whichever way it came, sets the frame rate for it.
     /// Reaching the menu ends the first start, so later starts skip the language choice and the
     /// imprint. Until the player has answered, the menu asks about Play Games.
     /// </summary>
     private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
+        if (scene.buildIndex > 0)
+            FPSManager.INSTANCE.SceneChange(scene.buildIndex == 1);
         if (scene.buildIndex != 1)
             return;
 
@@ -186,7 +189,6 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public void LoadScene(bool toMenu, bool afterInterstitial)
     {
-        FPSManager.INSTANCE.SceneChange(toMenu);
         AsyncOperation operation = SceneManager.LoadSceneAsync(toMenu ? 1 : (int)gametype + 2, LoadSceneMode.Single);
         // The bar registered last may belong to a scene already left.
         if (loadingBar != null)

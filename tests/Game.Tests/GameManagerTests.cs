@@ -54,6 +54,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void EveryLoadOfTheMenuOrALevelSetsItsFrameRate()
+		{
+			Run.Start();
+			LocalizationManager.instance.LoadLocalizedText(0);
+			typeof(StartupManager).GetMethod("Imprint", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Object.FindObjectOfType<StartupManager>(), null);
+			Run.Type("wait 0.6", "tap Accept", "wait 3");
+			Assert.Equal(15, Application.targetFrameRate);
+			Run.Type("tap Play", "wait 0.3", "tap Pathfinder", "wait 0.3", "tap Easy", "wait 3");
+			Assert.Equal(50, Application.targetFrameRate);
+			Run.Type("tap Pause", "wait 0.6", "tap Menu", "wait 3");
+			Assert.Equal(15, Application.targetFrameRate);
+			// The next level's pause menu lowers the rate again.
+			Run.Type("tap Play", "wait 0.3", "tap Pathfinder", "wait 0.3", "tap Easy", "wait 3", "tap Pause", "wait 0.6");
+			Assert.Equal(15, Application.targetFrameRate);
+		}
+
+		[Fact]
 		public void FinishedLeftAndTreadmillRunsAreRecordedAndKept()
 		{
 			StartBehindTheCheck();

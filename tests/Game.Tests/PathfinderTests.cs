@@ -313,6 +313,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void PauseMenuLowersTheFrameRateAndResumeBringsBackPlays()
+		{
+			Play(GameManager.EnumGameType.Pathfinder, GameManager.EnumDifficulty.Easy);
+			Run.Type("wait 2");
+			Assert.Equal(50, Application.targetFrameRate);
+			Run.Type("tap Pause", "wait 0.6");
+			Assert.Equal(15, Application.targetFrameRate);
+			Run.Type("tap Resume", "wait 0.6");
+			Assert.Equal(50, Application.targetFrameRate);
+		}
+
+		[Fact]
 		public void EveryFloorTileOfAMazeCanBeReached()
 		{
 			for (int seed = 0; seed < 12; seed++)
