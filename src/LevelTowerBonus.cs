@@ -41,7 +41,6 @@ public class LevelTowerBonus : MonoBehaviour
     /// </summary>
     private List<int[]> ascentPlannedTiles;
     private List<GameObject>[] ascentListArray;
-    private bool[] ascentVisibilityArray;
     /// <summary>
     /// Indexed [descent floor, part]. Part 0 is the landing of that descent floor, part 1 the ramp
     /// down from it to the next landing. Descent floor 0 is the top, the last one the ground.
@@ -143,10 +142,6 @@ public class LevelTowerBonus : MonoBehaviour
                 descentListArray[i, 1] = new List<GameObject>();
                 pickupsListArray[i] = new List<GameObject>();
             }
-        }
-        if (ascentVisibilityArray == null)
-        {
-            ascentVisibilityArray = new bool[totalFloors];
         }
 
         PlanAscent();
@@ -306,7 +301,6 @@ public class LevelTowerBonus : MonoBehaviour
             tileCurrent.layer = (ascentPlannedTiles[i][0] == 0) ? 10 : 8;
             ascentListArray[ascentPlannedTiles[i][0]].Add(tileCurrent);
         }
-        ascentVisibilityArray[0] = true;
     }
 
     /// <summary>
@@ -524,7 +518,6 @@ public class LevelTowerBonus : MonoBehaviour
         {
             yield return new WaitForSeconds(timeWait);
         }
-        ascentVisibilityArray[floor] = true;
         for (int i = 0; i < ascentListArray[floor].Count; i++)
         {
             ascentListArray[floor][i].layer = 10;
@@ -552,7 +545,6 @@ public class LevelTowerBonus : MonoBehaviour
                 yield return null;
             }
         }
-        ascentVisibilityArray[floor] = false;
     }
 
     private void ShowHideAscentInstantly(int floor, bool visible)
@@ -561,7 +553,6 @@ public class LevelTowerBonus : MonoBehaviour
         {
             ascentListArray[floor][i].layer = visible ? 10 : 8;
         }
-        ascentVisibilityArray[floor] = visible;
         ShowHidePickups(floor, visible);
     }
 
@@ -733,7 +724,7 @@ public class LevelTowerBonus : MonoBehaviour
 
     /// <summary>
     /// Removes the built ascent, descent and pickups as asked, keeping the lists and the triggers
-    /// for the next Construct. Nulling the plan and the visibility makes Construct make them anew.
+    /// for the next Construct. Nulling the plan makes Construct make it anew.
     /// </summary>
     public void DestroyLevel(bool ascent, bool descent, bool pickups)
     {
@@ -772,7 +763,6 @@ public class LevelTowerBonus : MonoBehaviour
         {
             ascentTileDetails = null;
             ascentPlannedTiles.Clear();
-            ascentVisibilityArray = null;
         }
         if (descent)
         {

@@ -4,7 +4,7 @@
 /// times in seconds for 1, 2 and 3 stars. A score threshold is about what a run without falls keeps
 /// of its start score when it finishes in the matching time, one point draining each second, with
 /// the x2 pickup taken in Pathfinder and DoubleSided and every ball's finish bonus in PathfinderPlus.
-/// TowerPlus is reckoned with 2 to 5 floors, as Tower.
+/// TowerPlus is reckoned with the 3, 3, 5 and 5 floors it builds.
 /// </summary>
 public static class ScoresAndTimes
 {
@@ -22,7 +22,7 @@ public static class ScoresAndTimes
         // DoubleSidedPlus
         {{80, 140, 180, 180, 120, 80}, {60, 140, 200, 240, 160, 100}, {40, 140, 210, 300, 200, 130}, {0, 140, 240, 420, 280, 180}},
         // TowerPlus
-        {{180, 240, 280, 180, 120, 80}, {190, 280, 340, 270, 180, 120}, {200, 320, 400, 360, 240, 160}, {210, 360, 460, 450, 300, 200}},
+        {{280, 340, 380, 180, 120, 80}, {190, 280, 340, 270, 180, 120}, {300, 420, 500, 360, 240, 160}, {210, 360, 460, 450, 300, 200}},
         // PursuitPlus
         {{480, 520, 550, 120, 80, 50}, {600, 650, 690, 160, 110, 70}, {720, 780, 830, 200, 140, 90}, {960, 1050, 1120, 280, 190, 120}}};
 

@@ -51,11 +51,9 @@ public class UnlockMarkers : MonoBehaviour
         }
         else
         {
-            if (shortMarker)
-            {
-                difficultyIndex += 4;
-            }
+            // Clearing a difficulty clears both its markers, the long and the short.
             DifficultyMarkers.transform.GetChild(difficultyIndex).gameObject.SetActive(false);
+            DifficultyMarkers.transform.GetChild(difficultyIndex + 4).gameObject.SetActive(false);
 
             // Set to true when any child is still active. The parent is hidden only once every
             // marker under it is off.

@@ -84,10 +84,6 @@ namespace UnityEngine
 		public static string GetString(string key, string defaultValue) =>
 			Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
 
-		public static bool HasKey(string key) => Values.ContainsKey(key);
-
-		public static void DeleteKey(string key) => Values.Remove(key);
-
 		public static void Save()
 		{
 			Directory.CreateDirectory(Application.persistentDataPath);
@@ -100,7 +96,6 @@ namespace UnityEngine
 		private static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
 
 		public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
-		public static string ToJson(object obj) => JsonSerializer.Serialize(obj, obj.GetType(), options);
 	}
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }

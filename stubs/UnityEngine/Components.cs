@@ -35,7 +35,6 @@ namespace UnityEngine
 
 		private Dictionary<string, Transition> transitions = new Dictionary<string, Transition>();
 		private Dictionary<string, int> integers = new Dictionary<string, int>();
-		private Dictionary<string, bool> bools = new Dictionary<string, bool>();
 		private AnimatorStateInfo current;
 
 		/// <summary>Every trigger set, in order.</summary>
@@ -55,15 +54,11 @@ namespace UnityEngine
 				Engine.After(t.length, t.clip);
 		}
 
-		public void ResetTrigger(string name) { }
-
 		/// <summary>Puts the animator into a state, as a clip that ends in it does.</summary>
 		public void Enter(string state, string tag = null) => current = new AnimatorStateInfo { stateName = state, stateTag = tag };
 
 		public void SetInteger(string name, int value) => integers[name] = value;
 		public int GetInteger(string name) => integers.TryGetValue(name, out int v) ? v : 0;
-		public void SetBool(string name, bool value) => bools[name] = value;
-		public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => current;
 
@@ -72,7 +67,6 @@ namespace UnityEngine
 			Animator copy = (Animator)base.CloneShallow();
 			copy.transitions = new Dictionary<string, Transition>(transitions);
 			copy.integers = new Dictionary<string, int>(integers);
-			copy.bools = new Dictionary<string, bool>(bools);
 			copy.Triggers = new List<string>();
 			return copy;
 		}
@@ -86,7 +80,6 @@ namespace UnityEngine
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool isPlaying { get; private set; }
 		public bool isPaused { get; private set; }
 
@@ -234,7 +227,6 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh mesh { get; set; }
-		public Mesh sharedMesh { get => mesh; set => mesh = value; }
 	}
 
 	public class Renderer : Component
@@ -247,7 +239,6 @@ namespace UnityEngine
 			set => materials = new[] { value };
 		}
 		public Material sharedMaterial { get => material; set => material = value; }
-		public Material[] sharedMaterials { get => materials; set => materials = value; }
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -259,7 +250,6 @@ namespace UnityEngine
 		public int cullingMask { get; set; } = -1;
 		public RenderTexture targetTexture { get; set; }
 		public float aspect => (float)Screen.width / Screen.height;
-		public float fieldOfView { get; set; } = 60f;
 		public Color backgroundColor { get; set; }
 
 		public void Render() { }

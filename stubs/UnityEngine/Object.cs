@@ -136,8 +136,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool CompareTag(string t) => tag == t;
-
 		public void SetActive(bool value)
 		{
 			if (activeSelfField == value)
@@ -254,7 +252,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-		public bool CompareTag(string t) => go.tag == t;
 	}
 
 	public class Behaviour : Component
@@ -343,14 +340,6 @@ namespace UnityEngine
 
 		public int GetSiblingIndex() => parentField == null ? 0 : parentField.children.IndexOf(this);
 
-		public void SetSiblingIndex(int index)
-		{
-			if (parentField == null)
-				return;
-			parentField.children.Remove(this);
-			parentField.children.Insert(Math.Min(index, parentField.children.Count), this);
-		}
-
 		public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
 		public Transform Find(string n) => children.FirstOrDefault(c => c.go.name == n);
@@ -420,16 +409,12 @@ namespace UnityEngine
 
 		public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 local = Quaternion.Inverse(rotation) * (p - position);
 			Vector3 s = lossyScale;
 			return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
 		}
-
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
 		public void Translate(Vector3 translation) => position += rotation * translation;
 

@@ -10,14 +10,9 @@ namespace UnityEngine
 	public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
 	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
-	[Flags]
-	public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotation = 112, FreezeAll = 126 }
-
 	public class PhysicMaterial : Object
 	{
 		public float bounciness { get; set; }
-		public float dynamicFriction { get; set; }
-		public float staticFriction { get; set; }
 	}
 
 	public class Collider : Component
@@ -257,7 +252,6 @@ namespace UnityEngine
 		public float mass { get; set; } = 1f;
 		public bool useGravity { get; set; } = true;
 		public bool isKinematic { get; set; }
-		public RigidbodyConstraints constraints { get; set; }
 		public CollisionDetectionMode collisionDetectionMode { get; set; }
 		public Vector3 position { get => transform.position; set => transform.position = value; }
 

@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 		private readonly List<UnityAction> listeners = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) => listeners.Add(call);
-		public void RemoveAllListeners() => listeners.Clear();
 
 		public void Invoke()
 		{
@@ -29,7 +28,6 @@ namespace UnityEngine.Events
 		private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-		public void RemoveAllListeners() => listeners.Clear();
 
 		public void Invoke(T0 arg0)
 		{
@@ -139,15 +137,12 @@ namespace UnityEngine.UI
 	public struct ColorBlock
 	{
 		public Color normalColor { get; set; }
-		public Color highlightedColor { get; set; }
-		public Color pressedColor { get; set; }
-		public Color disabledColor { get; set; }
 	}
 
 	public class Selectable : UIBehaviour
 	{
 		public bool interactable { get; set; } = true;
-		public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white, disabledColor = Color.white };
+		public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white };
 	}
 
 	public class Button : Selectable
@@ -193,6 +188,8 @@ namespace UnityEngine.UI
 			get => valueField;
 			set
 			{
+				// Always one of the options, as in Unity.
+				value = Mathf.Clamp(value, 0, options.Count - 1);
 				if (value == valueField)
 					return;
 				valueField = value;

@@ -108,6 +108,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void LanguageBeyondTheOptionsLeavesOneThatTheNextStartUses()
+		{
+			Run.Start();
+			LocalizationManager.instance.LoadLocalizedText(0);
+			SceneManager.LoadNow(1);
+			Assert.Equal("", Run.Type("wait 0.5", "tap Options", "wait 0.3", "set Language 7", "wait 0.1"));
+			Shown(3);
+			Run.Restart();
+			Assert.Contains("Non-Genuine Text: Esta copia", Run.Type("wait 3", "show"));
+			Assert.Empty(Engine.Errors);
+		}
+
+		[Fact]
 		public void FilesHoldTheSameKeysAndEveryKeyTheGameReads()
 		{
 			HashSet<string> used = new HashSet<string>();

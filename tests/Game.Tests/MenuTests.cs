@@ -65,6 +65,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnotherGameTypesLockedDifficultyShowsNoStaleMarker()
+		{
+			Menu(() =>
+			{
+				PlayerPrefs.SetInt("StarHighscoreArray00", 3);
+				PlayerPrefs.SetInt("StarHighscoreArray01", 3);
+				PlayerPrefs.SetInt("TotalScoreArray1", 40000);
+			});
+			Tap("Play", "DoubleSided");
+			Assert.True(Obj("Hard Short Marker").activeSelf);
+			Tap("Difficulty Back", "Pathfinder");
+			Assert.False(Get<Button>("Hard").interactable);
+			Assert.False(Obj("Hard Short Marker").activeSelf);
+		}
+
+		[Fact]
 		public void TreadmillOpensWithItsAchievementElseShowsTheCount()
 		{
 			Menu(() =>
