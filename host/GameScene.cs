@@ -156,13 +156,13 @@ namespace GameHost
 			Animator menuFadeAnimator = menuFade.GetComponent<Animator>();
 			AnimationFinishedListener fadeListener = menuFade.AddComponent<AnimationFinishedListener>();
 			MakeMenuVisible makeMenuVisible = menuFade.AddComponent<MakeMenuVisible>();
-			Fade(menuFadeAnimator, "FadeIn", "FadedIn", 0.3f, () =>
+			Make.Fade(menuFadeAnimator, "FadeIn", "FadedIn", 0.3f, () =>
 			{
 				Make.Shown(menuFade.GetComponent<CanvasGroup>(), true);
 				fadeListener.FadeInFinished();
 				makeMenuVisible.MakeVisible();
 			});
-			Fade(menuFadeAnimator, "FadeOut", "FadedOut", 0f, () => Make.Shown(menuFade.GetComponent<CanvasGroup>(), false));
+			Make.Fade(menuFadeAnimator, "FadeOut", "FadedOut", 0f, () => Make.Shown(menuFade.GetComponent<CanvasGroup>(), false));
 
 			GameObject pauseMenu = Menu("Pause Menu", canvas, "Paused", "paused");
 			GameObject finishMenu = Menu("Finish Menu", canvas, "Finished", "finished");
@@ -171,7 +171,7 @@ namespace GameHost
 			Animator stars = Make.Ui("Finish Stars", finishMenu.transform, typeof(Animator)).GetComponent<Animator>();
 			stars.Enter("Idle");
 			// Stars once shown stay shown, out of Idle, until the next finish clears them.
-			Fade(finishAnimator, "FadeOut", "FadedOut", 0f, () =>
+			Make.Fade(finishAnimator, "FadeOut", "FadedOut", 0f, () =>
 			{
 				Make.Shown(finishMenu.GetComponent<CanvasGroup>(), false);
 				if (stars.GetInteger("Stars") > 0)
@@ -362,26 +362,11 @@ namespace GameHost
 			menu.AddComponent<AnimationFPSHandler>().Set("inGame", true);
 			CanvasGroup group = menu.GetComponent<CanvasGroup>();
 			Animator animator = menu.GetComponent<Animator>();
-			Fade(animator, "FadeIn", "FadedIn", 0.25f, () => group.alpha = 1f);
-			Fade(animator, "FadeOut", "FadedOut", 0f, () => Make.Shown(group, false));
+			Make.Fade(animator, "FadeIn", "FadedIn", 0.25f, () => group.alpha = 1f);
+			Make.Fade(animator, "FadeOut", "FadedOut", 0f, () => Make.Shown(group, false));
 			animator.Declare("MakeVisible", "Visible", length: 0.2f, clip: () => Make.Shown(group, true));
 			Make.Localized(name + " Title", menu.transform, title, key);
 			return menu;
-		}
-
-		/// <summary>A clip of `length` seconds whose animation events tell the frame-rate handler its start and end; its effect comes at the end.</summary>
-		private static void Fade(Animator animator, string trigger, string state, float length, Action effect)
-		{
-			AnimationFPSHandler fps = animator.GetComponent<AnimationFPSHandler>();
-			animator.Declare(trigger, state, clip: () =>
-			{
-				fps.AnimationStart();
-				Engine.After(length, () =>
-				{
-					effect();
-					fps.AnimationFinish();
-				});
-			});
 		}
 
 		private static Button MenuButton(string name, GameObject menu, string key, Action onClick)

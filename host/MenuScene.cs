@@ -426,18 +426,12 @@ namespace GameHost
 		/// <summary>A panel's clip of 0.25 s, with its animation events at the start and the end.</summary>
 		private static void Fade(GameObject panel, string trigger, bool opening, bool capture = false)
 		{
-			AnimationFPSHandler fps = panel.GetComponent<AnimationFPSHandler>();
 			AnimationFinishedListener listener = panel.GetComponent<AnimationFinishedListener>();
-			panel.GetComponent<Animator>().Declare(trigger, opening ? "Opened" : "Closed", clip: () =>
+			Make.Fade(panel.GetComponent<Animator>(), trigger, opening ? "Opened" : "Closed", 0.25f, () =>
 			{
-				fps.AnimationStart();
-				Engine.After(0.25f, () =>
-				{
-					Make.Shown(panel.GetComponent<CanvasGroup>(), opening);
-					if (capture)
-						listener.FadeInFinished();
-					fps.AnimationFinish();
-				});
+				Make.Shown(panel.GetComponent<CanvasGroup>(), opening);
+				if (capture)
+					listener.FadeInFinished();
 			});
 		}
 
