@@ -43,6 +43,8 @@ public class UnlockMarkers : MonoBehaviour
                 DifficultyMarkers.SetActive(true);
             }
 
+            // Marking one kind switches off the other kind of the same difficulty.
+            DifficultyMarkers.transform.GetChild(shortMarker ? difficultyIndex : difficultyIndex + 4).gameObject.SetActive(false);
             if (shortMarker)
             {
                 difficultyIndex += 4; 

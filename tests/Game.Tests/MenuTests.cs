@@ -71,13 +71,17 @@ namespace Game.Tests
 			{
 				PlayerPrefs.SetInt("StarHighscoreArray00", 3);
 				PlayerPrefs.SetInt("StarHighscoreArray01", 3);
+				PlayerPrefs.SetInt("TotalScoreArray0", 10000);
 				PlayerPrefs.SetInt("TotalScoreArray1", 40000);
 			});
 			Tap("Play", "DoubleSided");
+			Assert.True(Obj("Medium Short Marker").activeSelf);
 			Assert.True(Obj("Hard Short Marker").activeSelf);
 			Tap("Difficulty Back", "Pathfinder");
 			Assert.False(Get<Button>("Hard").interactable);
 			Assert.False(Obj("Hard Short Marker").activeSelf);
+			Assert.True(Obj("Medium Marker").activeSelf);
+			Assert.False(Obj("Medium Short Marker").activeSelf);
 		}
 
 		[Fact]
