@@ -724,9 +724,9 @@ public class Ball : MonoBehaviour {
 				if(transform.position.y < other.bounds.center.y) {
 					passedHole = other;
 					LevelManager.INSTANCE.PathfinderThroughHole();
-
-					Invoke("AllowImpactSound", 0.2f);
 				}
+				// Leaving upward undoes the entry's toggle as well.
+				Invoke("AllowImpactSound", 0.2f);
 			}
 		} else if(gameType.Equals(GameManager.EnumGameType.DoubleSided)) {
 			if(tag.Equals("FloorHole")) {
@@ -818,9 +818,9 @@ public class Ball : MonoBehaviour {
 				if(transform.position.y < other.bounds.center.y) {
 					passedHole = other;
 					LevelManager.INSTANCE.PursuitThroughHole();
-
-					Invoke("AllowImpactSound", 0.2f);
 				}
+				// Leaving upward undoes the entry's toggle as well.
+				Invoke("AllowImpactSound", 0.2f);
 			}
 		} else if(gameType.Equals(GameManager.EnumGameType.PathfinderPlus)) {
 			if(tag.Equals("FloorHole")) {
@@ -882,9 +882,9 @@ public class Ball : MonoBehaviour {
 				if(transform.position.y < other.transform.position.y) {
 					passedHole = other;
 					LevelManager.INSTANCE.PursuitPlusThroughHole();
-
-					Invoke("AllowImpactSound", 0.2f);
 				}
+				// Leaving upward undoes the entry's toggle as well.
+				Invoke("AllowImpactSound", 0.2f);
 			}
 		}
 	}

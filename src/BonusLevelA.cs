@@ -416,6 +416,7 @@ public class BonusLevelA : MonoBehaviour {
             for (int i = 0; i < pickupsList.Count; i++) {
                 Destroy(pickupsList[i]);
             }
+            pickupsList.Clear();
 
             PlacePickUps();
         }

@@ -288,8 +288,9 @@ public class CatwalkLevel : MonoBehaviour {
         tileCurrent.transform.localScale = tileScale;
       }
     }
-    // Colliders are only added when none exist yet, so rebuilding after DestroyLevel reuses them.
-    if (!(bool)gameObject.GetComponent<BoxCollider>()) {
+    // Colliders are only added when none exist yet; DestroyLevel removes them, so a rebuild fits
+    // them to its floors.
+    if (boxColliders.Count == 0) {
       for (int i = 0; i < totalFloors - 1; i++) {
         BoxCollider boxColliderCurrent = (BoxCollider)gameObject.AddComponent(typeof(BoxCollider));
         // One trigger slab sits just under each catwalk floor, covering the whole floor.
@@ -412,8 +413,8 @@ public class CatwalkLevel : MonoBehaviour {
   public void DestroyLevel()
   {
     StopAllCoroutines();
-    // The tile-detail and visibility arrays are set to null so Construct makes them again with a
-    // new floor count; the list array is kept and only cleared.
+    // The tile-detail, list and visibility arrays are set to null so Construct makes them again
+    // with a new floor count.
     catwalkTileDetails = null;
     catwalkPlannedTiles.Clear();
     for (int i = 0; i < catwalkListArray.Length; i++) {
@@ -422,6 +423,11 @@ public class CatwalkLevel : MonoBehaviour {
       }
       catwalkListArray[i].Clear();
     }
+    catwalkListArray = null;
     catwalkVisibilityArray = null;
+    for (int i = 0; i < boxColliders.Count; i++) {
+      Destroy(boxColliders[i]);
+    }
+    boxColliders.Clear();
   }
 }

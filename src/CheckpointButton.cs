@@ -138,11 +138,10 @@ public class CheckpointButton : MonoBehaviour
 
     private IEnumerator FillButton(bool reset)
     {
-        // The mask shows and clicks are blocked only after this pause, so the button stays usable
-        // briefly after a click.
+        // Clicks are blocked at once; the mask shows only after this pause.
+        checkpointButton.interactable = false;
         yield return new WaitForSeconds(1.1f);
         mask.SetActive(true);
-        checkpointButton.interactable = false;
         if (reset)
         {
             slider.value = 0f;

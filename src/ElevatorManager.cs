@@ -100,15 +100,14 @@ public class ElevatorManager : MonoBehaviour
         this.floorDistance = floorDistance;
         // A tower lift travels half a floor: floor to catwalk, or catwalk to the next floor.
         elevatorTravel = floorDistance / 2;
-        // Arrays are only allocated while null, so a later call with a larger totalFloors reuses
-        // the old, shorter arrays and setup will index past their end.
-        if (levelElevatorArray == null)
+        // Arrays are allocated again only when missing or of another floor count.
+        if (levelElevatorArray == null || levelElevatorArray.Length != totalFloors - 1)
             levelElevatorArray = new ElevatorController[totalFloors - 1];
-        if (catwalkElevatorArray == null)
+        if (catwalkElevatorArray == null || catwalkElevatorArray.Length != totalFloors - 1)
             catwalkElevatorArray = new ElevatorController[totalFloors - 1];
-        if (levelElevatorLocationPFXArray == null)
+        if (levelElevatorLocationPFXArray == null || levelElevatorLocationPFXArray.Length != totalFloors - 1)
             levelElevatorLocationPFXArray = new ParticleSystem[totalFloors - 1];
-        if (catwalkElevatorLocationPFXArray == null)
+        if (catwalkElevatorLocationPFXArray == null || catwalkElevatorLocationPFXArray.Length != totalFloors - 1)
             catwalkElevatorLocationPFXArray = new ParticleSystem[totalFloors - 1];
         SetupElevatorTower();
     }
@@ -124,9 +123,9 @@ public class ElevatorManager : MonoBehaviour
         // floors.
         elevatorTravel = floorDistance;
         towerBonusTileScale = tileScale;
-        if (towerBonusElevatorArray == null)
+        if (towerBonusElevatorArray == null || towerBonusElevatorArray.Length != totalFloors - 1)
             towerBonusElevatorArray = new ElevatorController[totalFloors - 1];
-        if (towerBonusElevatorLocationPFXArray == null)
+        if (towerBonusElevatorLocationPFXArray == null || towerBonusElevatorLocationPFXArray.Length != totalFloors - 1)
             towerBonusElevatorLocationPFXArray = new ParticleSystem[totalFloors - 1];
         SetupElevatorTowerBonus();
     }

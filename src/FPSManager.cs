@@ -112,13 +112,16 @@ public class FPSManager : MonoBehaviour
         }
         else
         {
-            // Only the last scroll to end restores the menu rate; the counter is not clamped here
-            // and can go below zero.
+            // Only the last scroll to end restores the menu rate.
             if (tempScrollFPS == 1)
             {
                 Application.targetFrameRate = menuBaseFPS;
             }
             --tempScrollFPS;
+            // Clamped so a scroll ending after an animation reset the counter cannot leave it
+            // negative.
+            if (tempScrollFPS < 0)
+                tempScrollFPS = 0;
         }
     }
 

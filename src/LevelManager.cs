@@ -513,8 +513,8 @@ public class LevelManager : MonoBehaviour {
 				if((ball.ResetPosition.x >= (levelSize - 2)) && (ball.ResetPosition.z >= (levelSize - 2))) {
 					ball.AdjustCheckpoint(levelSize - 1, (int)(ball.ResetPosition.y / floorDistance) * floorDistance, true, 1f);
 				} else if(ball.ResetPosition.x + ball.ResetPosition.z == 0) {
-					// A reset at the origin corner sits at half of the snapped floor height.
-					ball.AdjustCheckpoint((int)((int)(ball.ResetPosition.y / floorDistance) * floorDistance) / 2, false, 1f);
+					// A reset at the origin corner sits at the snapped floor height.
+					ball.AdjustCheckpoint((int)(ball.ResetPosition.y / floorDistance) * floorDistance, false, 1f);
 				}
 
 			//falling from elevator, resetting to Pos still on ramp
@@ -913,11 +913,11 @@ public class LevelManager : MonoBehaviour {
 			scoreIncreaseButton.ShowingFinishMenu(false);
 		}
 
+		// Statistics are saved before the three second pause, which a restart may cut short.
+		UpdateStatistics(true);
+
 		//wait   fade to black
 		yield return seconds3;
-		// Statistics are saved only after the three second pause, so a restart in that window
-		// skips this save.
-		UpdateStatistics(true);
 
 		BackgroundImage.Show();
 

@@ -206,8 +206,8 @@ public class LevelPursuitBonus : MonoBehaviour
         LevelManager.INSTANCE.LevelCenter = levelCenter;
         // Easy: 8 pickups * 2 holes * 100 = 1600.
         LevelManager.INSTANCE.TotalPickupValue = maxPickups * numberOfHoles * 100;
-        // Arrays are only made when missing, so a rebuild after ResetLevel reuses them.
-        // DestroyLevel clears tileDetails and tileHoleArray so they are made again.
+        // Arrays are only made when missing. DestroyLevel, which runs before every rebuild, clears
+        // tileDetails and tileHoleArray so they are made again.
         if (tileDetails == null)
             tileDetails = new int[levelSize, levelSize, 8];
         if (tileHoleArray == null)

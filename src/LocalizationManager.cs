@@ -86,6 +86,11 @@ public class LocalizationManager : MonoBehaviour {
             dataAsJson = reader.text;
             GetValuesFromJson();
         }     
+        else
+        {
+            // As with a missing file, waiting callers go on without texts.
+            isReady = true;
+        }
 
     }
 

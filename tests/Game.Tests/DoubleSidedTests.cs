@@ -227,7 +227,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void NewLevelFromFaceBRebuildsTheBoardWithTheBallOnFaceA()
+		public void NewLevelFromFaceBRebuildsTheBoardWithTheBallOnFaceAAndRestartPutsBackTheX2()
 		{
 			Play(GameManager.EnumGameType.DoubleSided, GameManager.EnumDifficulty.Medium);
 			GameObject ball = GameObject.Find("Ball");
@@ -243,6 +243,11 @@ namespace Game.Tests
 			Assert.Single(Engine.SceneObjects(), g => g.name == "Elevator(Clone)");
 			Assert.Single(Engine.SceneObjects(), g => g.name == "ScoreMulti2x(Clone)");
 			Assert.Equal(4, Engine.SceneObjects().Count(g => g.name == "Bonus Level B Exit(Clone)"));
+
+			// A restart lays a new x2, and bonus level A's pickups are that one alone.
+			Run.Type("tap Pause", "wait 0.6", "tap Restart", "wait 1.5");
+			Assert.Equal(Engine.SceneObjects().Where(g => g.name == "ScoreMulti2x(Clone)"), Field<List<GameObject>>("bonusLevelAPickUpsList"));
+			Assert.Single(Field<List<GameObject>>("bonusLevelAPickUpsList"));
 			Assert.Empty(Engine.Errors);
 		}
 

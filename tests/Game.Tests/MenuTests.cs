@@ -320,6 +320,15 @@ namespace Game.Tests
 			Assert.Equal(35, Application.targetFrameRate);
 			Run.Type("wait 0.4");
 			Assert.Equal(15, Application.targetFrameRate);
+
+			// A list still gliding as its panel closes stops after the next panel has opened; a
+			// tap in that panel's list still ends with the menu rate.
+			Tap("Customization Back", "Options");
+			Run.Find<ScrollRect>("Options Scroll").velocity = new Vector2(0f, 500f);
+			Tap("Rate", "Options Back", "Help");
+			Run.Find<ScrollRect>("Options Scroll").velocity = Vector2.zero;
+			Run.Type("wait 0.5", "tap Pathfinder Video", "wait 0.3");
+			Assert.Equal(15, Application.targetFrameRate);
 		}
 
 		[Fact]

@@ -202,6 +202,7 @@ namespace Game.Tests
 			Run.Type("wait 60");
 			Assert.Equal(100f, fill.value);
 			Assert.Equal("", Run.Type("tap Checkpoint"));
+			Assert.Contains("Checkpoint is not interactable", Run.Type("tap Checkpoint"));
 			Assert.Equal(new[] { "rewardedVideo" }, Advertisement.Shown);
 			Assert.Equal(tile, Tile(GameObject.Find("Checkpoint Particle(Clone)").transform.position));
 			RollInto(ball, tile, hole);
