@@ -58,9 +58,9 @@ namespace Game.Tests
 			GameObject.Find(name)?.GetComponent<T>();
 
 		/// <summary>Starts a level behind the genuine check, as the menu would choose it.</summary>
-		public static void Play(GameManager.EnumGameType type, GameManager.EnumDifficulty difficulty, int seed = 1)
+		public static void Play(GameManager.EnumGameType type, GameManager.EnumDifficulty difficulty, int seed = 1, Action before = null)
 		{
-			Start();
+			Start(0, before);
 			LocalizationManager.instance.LoadLocalizedText(0);
 			GameManager.INSTANCE.Gametype = type;
 			GameManager.INSTANCE.Difficulty = difficulty;

@@ -11,16 +11,8 @@ namespace Game.Tests
 {
 	public class TowerPlusTests
 	{
-		private static void Play(GameManager.EnumDifficulty difficulty, int seed = 1, System.Action before = null)
-		{
-			Run.Start(0, before);
-			LocalizationManager.instance.LoadLocalizedText(0);
-			GameManager.INSTANCE.Gametype = GameManager.EnumGameType.TowerPlus;
-			GameManager.INSTANCE.Difficulty = difficulty;
-			Random.InitState(seed);
-			GameManager.INSTANCE.LoadScene(false, false);
-			Run.Type("wait 1.3");
-		}
+		private static void Play(GameManager.EnumDifficulty difficulty, int seed = 1, System.Action before = null) =>
+			Run.Play(GameManager.EnumGameType.TowerPlus, difficulty, seed, before);
 
 		private static float S => LevelManager.INSTANCE.TowerBonusTileScale;
 		private static int Floors => Field<int>("totalFloors");

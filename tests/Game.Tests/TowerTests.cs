@@ -12,16 +12,8 @@ namespace Game.Tests
 {
 	public class TowerTests
 	{
-		private static void Play(GameManager.EnumDifficulty difficulty, int seed = 1)
-		{
-			Run.Start();
-			LocalizationManager.instance.LoadLocalizedText(0);
-			GameManager.INSTANCE.Gametype = GameManager.EnumGameType.Tower;
-			GameManager.INSTANCE.Difficulty = difficulty;
-			Random.InitState(seed);
-			GameManager.INSTANCE.LoadScene(false, false);
-			Run.Type("wait 1.3");
-		}
+		private static void Play(GameManager.EnumDifficulty difficulty, int seed = 1) =>
+			Run.Play(GameManager.EnumGameType.Tower, difficulty, seed);
 
 		private static IEnumerable<GameObject> Named(string prefix) =>
 			Engine.SceneObjects().Where(g => g.name.StartsWith(prefix));
