@@ -138,10 +138,11 @@ public class CheckpointButton : MonoBehaviour
 
     private IEnumerator FillButton(bool reset)
     {
-        // Clicks are blocked at once; the mask shows only after this pause.
+        // Clicks are blocked at once, and again when the mask shows after this pause.
         checkpointButton.interactable = false;
         yield return new WaitForSeconds(1.1f);
         mask.SetActive(true);
+        checkpointButton.interactable = false;
         if (reset)
         {
             slider.value = 0f;
