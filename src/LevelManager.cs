@@ -376,14 +376,14 @@ public class LevelManager : MonoBehaviour {
 				}
 
 				//store all balls, spawn at start, add transforms to CameraController
-				GameObject tempB = null;
+				GameObject newBall = null;
 				instantiatedBalls = new Ball[ballsToInstantiate];
 				Transform[] transformBalls = new Transform[ballsToInstantiate];
 				for(int i = 0; i < ballsToInstantiate; i ++) {
 					// Balls spawn stacked one unit apart so they do not overlap at the start.
-					tempB = Instantiate(ballPrefab, new Vector3(0, i + .35f, 0), new Quaternion());
-					instantiatedBalls[i] = tempB.GetComponent<Ball>();
-					transformBalls[i] = tempB.transform;
+					newBall = Instantiate(ballPrefab, new Vector3(0, i + .35f, 0), new Quaternion());
+					instantiatedBalls[i] = newBall.GetComponent<Ball>();
+					transformBalls[i] = newBall.transform;
 				}
 				cameraController.Balls = transformBalls;
 			}
@@ -480,10 +480,10 @@ public class LevelManager : MonoBehaviour {
 		Analytics.CustomEvent("Checkpoint_Button");
 		// The value is true when an ad is ready; it is also returned to the caller, which uses it
 		// to know whether an ad was shown.
-		bool buttonClickedAdNotAvailable = adManager.IsReady;
+		bool adReady = adManager.IsReady;
 
 		// With an ad ready, the checkpoint is set by the ad flow afterwards instead of now.
-		if(buttonClickedAdNotAvailable && adsInitialized) {
+		if(adReady && adsInitialized) {
 			//checkpoint being set after ad, to make sure the checkpoint state is different from the setState. (after ad Checkpoint becomes false, since savestate was true at an earlier point);
 			adManager.ShowAd(true, 0);
 		} else {
@@ -491,7 +491,7 @@ public class LevelManager : MonoBehaviour {
 		}
 
 		adManager.Initialize();
-		return buttonClickedAdNotAvailable;
+		return adReady;
 	}
 
 	public void SetCheckpoint() {
@@ -1001,9 +1001,9 @@ public class LevelManager : MonoBehaviour {
 		// A bonus star is drawn only below three stars: three about one time in ten, two about one
 		// time in three of the rest, otherwise one.
 		if(stars < 3) {
-			if(((int)UnityEngine.Random.Range(0, 100) + 1) % 10 == 0) {
+			if((UnityEngine.Random.Range(0, 100) + 1) % 10 == 0) {
 				starsToAdd = 3;
-			} else if(((int)UnityEngine.Random.Range(0, 100) + 1) % 3 == 0) {
+			} else if((UnityEngine.Random.Range(0, 100) + 1) % 3 == 0) {
 				starsToAdd = 2;
 			} else {
 				starsToAdd = 1;
@@ -1270,7 +1270,7 @@ public class LevelManager : MonoBehaviour {
 			Vector3 gravity = Physics.gravity;
 
 			//not sideA -> clockwise == right rotation; != sideA -> left
-			bool switchSides = false;
+			bool cameraClockwise = false;
 
 			//attention: right at this point, playerOnSideA indicates the twin down below
 			if(clockwise) {
@@ -1295,7 +1295,7 @@ public class LevelManager : MonoBehaviour {
 						gravity.y = -9.81f;
 					}
 					ManagePlayfieldRotation(true);
-					switchSides = false;
+					cameraClockwise = false;
 
 				} else {
 					//counter clockwise rotation of gravity
@@ -1313,7 +1313,7 @@ public class LevelManager : MonoBehaviour {
 						gravity.y = 9.81f;
 					}
 					ManagePlayfieldRotation(false);
-					switchSides = true;
+					cameraClockwise = true;
 				}
 			} else {
 				rotateArrowCWAnimator.SetTrigger("RotateCW");
@@ -1336,7 +1336,7 @@ public class LevelManager : MonoBehaviour {
 						gravity.y = 9.81f;
 					}
 					ManagePlayfieldRotation(false);
-					switchSides = true;
+					cameraClockwise = true;
 
 				} else {
 					//clockwise rotation of gravity
@@ -1354,11 +1354,11 @@ public class LevelManager : MonoBehaviour {
 						gravity.y = -9.81f;
 					}
 					ManagePlayfieldRotation(true);
-					switchSides = false;
+					cameraClockwise = false;
 				}
 			}
 
-			cameraController.RotateView(switchSides, playfieldRotation);
+			cameraController.RotateView(cameraClockwise, playfieldRotation);
 
 			playerController.PlayfieldRotation = playfieldRotation;
 			if(instantiatedBalls != null) {
@@ -1396,8 +1396,6 @@ public class LevelManager : MonoBehaviour {
 	}
 
 	IEnumerator LockPlayfieldRotationCR() {
-		float time = Time.time;
-
 		playfieldRotationLocked = true;
 
 		yield return secondsDot25;
