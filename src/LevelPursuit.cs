@@ -253,18 +253,18 @@ public class LevelPursuit : MonoBehaviour
                 tileAllocator.AddRange(tileDesign);
                 for (int k = 1; k < 5; k++)
                 {
-                    int randomTile = Random.Range(0, tileAllocator.Count);
-                    int tileIndex = tileAllocator[randomTile];
-                    tileAllocator.RemoveAt(randomTile);
+                    int randomIndex = Random.Range(0, tileAllocator.Count);
+                    int wallSlot = tileAllocator[randomIndex];
+                    tileAllocator.RemoveAt(randomIndex);
 
                     // Random.Range(0, 10) < wallFrequency gives wallFrequency in 10 odds. The
                     // default 5 gives 50 %. A tile at maxWallCount gets no more walls.
-                    if (tileDetails[j, i, tileIndex] == 0 //check for wall was already there
+                    if (tileDetails[j, i, wallSlot] == 0 //check for wall was already there
                         && Random.Range(0, 10) < wallFrequency //check for frequency for walls
                         && tileDetails[j, i, 5] < maxWallCount) //check for wallcount not over maxWallCount
                     {
                         //tile/wall allocation
-                        switch (tileIndex)
+                        switch (wallSlot)
                         {
                             // Every inner wall is stored on both tiles that share it, as
                             // NorthEast/SouthWest or SouthEast/NorthWest. Both wall counts go up
@@ -449,9 +449,9 @@ public class LevelPursuit : MonoBehaviour
                         {
                             // Roll out of 100, so trampolineFrequency 5 gives 5 % per eligible
                             // tile.
-                            int getNumber = Random.Range(0, 100);
+                            int roll = Random.Range(0, 100);
 
-                            if (getNumber < trampolineFrequency)
+                            if (roll < trampolineFrequency)
                             {
                                 if (j > 0 && i > 0) //check for first row/tile
                                 {
@@ -501,8 +501,6 @@ public class LevelPursuit : MonoBehaviour
     /// </summary>
     private void FixLevel()
     {
-        int countPathRun = 0;
-
         for (int i = 1; i < 3; i++)
         {
             int xPosition = 0, zPosition = 0;
@@ -570,7 +568,6 @@ public class LevelPursuit : MonoBehaviour
                     }
                 }
             }
-            countPathRun++;
         }
     }
 
@@ -625,9 +622,7 @@ public class LevelPursuit : MonoBehaviour
 
     private void MarkTiles()
     {
-        int runs = 0;
-
-        bool allTilesMarked = false;
+        bool anyTileMarked = false;
 
         // Seeds the fill at the start corner (0,0). Skipped once that tile is already expanded, so
         // FixTile can call this again cheaply.
@@ -637,34 +632,34 @@ public class LevelPursuit : MonoBehaviour
 
             if (MarkTile(0, 0))
             {
-                allTilesMarked = true;
+                anyTileMarked = true;
             }
         }
         // Flood fill over index 6: 0 is unreached, 1 is reached but not expanded, 2 is expanded.
         // It repeats whole passes until a pass marks nothing new.
         do
         {
-            int xPosition = 0, zPosition = 0, tilesMarked = 0, falsely = 0;
+            int xPosition = 0, zPosition = 0, failedInRing = 0;
             // Reset per pass so the loop only continues while this pass actually spread the
             // reachable area.
-            allTilesMarked = false;
+            anyTileMarked = false;
 
             for (int i = 1; i < levelSize; i++)
             {
                 if (zPosition == 0)
                 {
                     xPosition++;
-                    falsely = 0;
+                    failedInRing = 0;
 
                     if (tileDetails[xPosition, zPosition, 6] != 2)
                     {
                         if (MarkTile(xPosition, zPosition))
                         {
-                            allTilesMarked = true;
+                            anyTileMarked = true;
                         }
                         else
                         {
-                            falsely++;
+                            failedInRing++;
                         }
                     }
 
@@ -676,11 +671,11 @@ public class LevelPursuit : MonoBehaviour
                         {
                             if (MarkTile(xPosition, zPosition))
                             {
-                                allTilesMarked = true;
+                                anyTileMarked = true;
                             }
                             else
                             {
-                                falsely++;
+                                failedInRing++;
                             }
                         }
                     }
@@ -692,11 +687,11 @@ public class LevelPursuit : MonoBehaviour
                         {
                             if (MarkTile(xPosition, zPosition))
                             {
-                                allTilesMarked = true;
+                                anyTileMarked = true;
                             }
                             else
                             {
-                                falsely++;
+                                failedInRing++;
                             }
                         }
                     }
@@ -704,17 +699,17 @@ public class LevelPursuit : MonoBehaviour
                 else if (xPosition == 0)
                 {
                     zPosition++;
-                    falsely = 0;
+                    failedInRing = 0;
 
                     if (tileDetails[xPosition, zPosition, 6] != 2)
                     {
                         if (MarkTile(xPosition, zPosition))
                         {
-                            allTilesMarked = true;
+                            anyTileMarked = true;
                         }
                         else
                         {
-                            falsely++;
+                            failedInRing++;
                         }
                     }
 
@@ -726,11 +721,11 @@ public class LevelPursuit : MonoBehaviour
                         {
                             if (MarkTile(xPosition, zPosition))
                             {
-                                allTilesMarked = true;
+                                anyTileMarked = true;
                             }
                             else
                             {
-                                falsely++;
+                                failedInRing++;
                             }
                         }
                     }
@@ -741,24 +736,23 @@ public class LevelPursuit : MonoBehaviour
                         {
                             if (MarkTile(xPosition, zPosition))
                             {
-                                allTilesMarked = true;
+                                anyTileMarked = true;
                             }
                             else
                             {
-                                falsely++;
+                                failedInRing++;
                             }
                         }
                     }
                 }
                 // Ring i holds 2i + 1 tiles. If every unfinished tile in this ring failed to mark,
                 // nothing farther out can be reached this run, so the outward scan stops early.
-                if (falsely == i * 2 + 1)
+                if (failedInRing == i * 2 + 1)
                 {
                     break;
                 }
             }
-            runs++;
-        } while (allTilesMarked);
+        } while (anyTileMarked);
     }
 
     /// <summary>
@@ -768,7 +762,7 @@ public class LevelPursuit : MonoBehaviour
     /// </summary>
     private bool MarkTile(int x, int z)
     {
-        bool boolTilesMarked = false;
+        bool changed = false;
         if (tileDetails[x, z, 6] == 1)
         {
             tileDetails[x, z, 6] = 2;
@@ -778,22 +772,22 @@ public class LevelPursuit : MonoBehaviour
             if (tileDetails[x, z, 1] == 0 && tileDetails[x, z + 1, 6] == 0)
             {
                 tileDetails[x, z + 1, 6] = 1;
-                boolTilesMarked = true;
+                changed = true;
             }
             if (tileDetails[x, z, 2] == 0 && tileDetails[x + 1, z, 6] == 0)
             {
                 tileDetails[x + 1, z, 6] = 1;
-                boolTilesMarked = true;
+                changed = true;
             }
             if (tileDetails[x, z, 3] == 0 && tileDetails[x, z - 1, 6] == 0)
             {
                 tileDetails[x, z - 1, 6] = 1;
-                boolTilesMarked = true;
+                changed = true;
             }
             if (tileDetails[x, z, 4] == 0 && tileDetails[x - 1, z, 6] == 0)
             {
                 tileDetails[x - 1, z, 6] = 1;
-                boolTilesMarked = true;
+                changed = true;
             }
         }
         else if (tileDetails[x, z, 6] == 0)
@@ -803,25 +797,25 @@ public class LevelPursuit : MonoBehaviour
             if (z < (levelSize - 1) && tileDetails[x, z + 1, 6] != 0 && tileDetails[x, z, 1] == 0)
             {
                 tileDetails[x, z, 6] = 1;
-                boolTilesMarked = true;
+                changed = true;
             }
             else if (x < (levelSize - 1) && tileDetails[x + 1, z, 6] != 0 && tileDetails[x, z, 2] == 0)
             {
                 tileDetails[x, z, 6] = 1;
-                boolTilesMarked = true;
+                changed = true;
             }
             else if (z > 0 && tileDetails[x, z - 1, 6] != 0 && tileDetails[x, z, 3] == 0)
             {
                 tileDetails[x, z, 6] = 1;
-                boolTilesMarked = true;
+                changed = true;
             }
             else if (x > 0 && tileDetails[x - 1, z, 6] != 0 && tileDetails[x, z, 4] == 0)
             {
                 tileDetails[x, z, 6] = 1;
-                boolTilesMarked = true;
+                changed = true;
             }
         }
-        return boolTilesMarked;
+        return changed;
     }
     #endregion
 
@@ -862,7 +856,7 @@ public class LevelPursuit : MonoBehaviour
             Vector3 ballPosition = LevelManager.INSTANCE.GetBallResetPosition();
             // Keeps the hole markers at the same height as startPosition. Only x and z become grid
             // indices.
-            ballPosition.y = 0.06f;
+            ballPosition.y = startPosition.y;
 
             preHolePosition = ballPosition;
             postHolePosition = ballPosition;
@@ -971,7 +965,7 @@ public class LevelPursuit : MonoBehaviour
 
     private bool TryMovingOnX(float difference)
     {
-        bool locked = false;
+        bool moved = false;
 
         // Gaps of half a tile or less count as already aligned on that axis, so no step is taken.
         if (Mathf.Abs(difference) > 0.5f)
@@ -985,7 +979,7 @@ public class LevelPursuit : MonoBehaviour
                     if (tileHoleArray[(int)preHolePosition.x + 1, (int)preHolePosition.z, 0].layer == floorLayer)
                     {
                         preHolePosition.x++;
-                        locked = true;
+                        moved = true;
                     }
                 }
             }
@@ -996,17 +990,17 @@ public class LevelPursuit : MonoBehaviour
                     if (tileHoleArray[(int)preHolePosition.x - 1, (int)preHolePosition.z, 0].layer == floorLayer)
                     {
                         preHolePosition.x--;
-                        locked = true;
+                        moved = true;
                     }
                 }
             }
         }
-        return locked;
+        return moved;
     }
 
     private bool TryMovingOnZ(float difference)
     {
-        bool locked = false;
+        bool moved = false;
 
         if (Mathf.Abs(difference) > 0.5f)
         {
@@ -1017,7 +1011,7 @@ public class LevelPursuit : MonoBehaviour
                     if (tileHoleArray[(int)preHolePosition.x, (int)preHolePosition.z + 1, 0].layer == floorLayer)
                     {
                         preHolePosition.z++;
-                        locked = true;
+                        moved = true;
                     }
                 }
             }
@@ -1028,12 +1022,12 @@ public class LevelPursuit : MonoBehaviour
                     if (tileHoleArray[(int)preHolePosition.x, (int)preHolePosition.z - 1, 0].layer == floorLayer)
                     {
                         preHolePosition.z--;
-                        locked = true;
+                        moved = true;
                     }
                 }
             }
         }
-        return locked;
+        return moved;
     }
 
     public void PositionPreHole()
@@ -1169,7 +1163,7 @@ public class LevelPursuit : MonoBehaviour
         }
     }
 
-    public void ResetPositionsAndPFX(bool throughHole)
+    public void ResetPositionsAndPFX(bool fellThroughHole)
     {
         holePosition = Vector3.zero;
         holePositionList.Clear();
@@ -1187,7 +1181,7 @@ public class LevelPursuit : MonoBehaviour
         postHolePickup.SetActive(false);
         activatePostHolePickup = true;
 
-        if (!throughHole)
+        if (!fellThroughHole)
         {
             // A plain reset returns the trail to its minimum length. Falling through keeps the
             // grown length.

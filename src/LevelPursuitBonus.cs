@@ -348,11 +348,11 @@ public class LevelPursuitBonus : MonoBehaviour
                 // Each cell holds both a floor tile and a hole object. Opening a hole only swaps
                 // their layers, so nothing is created or destroyed while the pursuit runs.
                 go = Instantiate(floorTile, new Vector3(x, 0, z), new Quaternion()); // Floor tile
-                tileHoleArray[x, z, 0] = go;
+                tileHoleArray[x, z, (int)Tiles.NoHole] = go;
                 go.transform.SetParent(floor.transform);
                 go.layer = 10;
                 go = Instantiate(floorHole, new Vector3(x, 0, z), new Quaternion()); // Floor hole
-                tileHoleArray[x, z, 1] = go;
+                tileHoleArray[x, z, (int)Tiles.Hole] = go;
                 go.transform.SetParent(floor.transform);
                 go.layer = 8;
 
@@ -538,7 +538,7 @@ public class LevelPursuitBonus : MonoBehaviour
     // Mark all the usable tiles
     private void MarkTiles()
     {
-        bool levelChecked = false;
+        bool anyTileMarked = false;
         /* tileDetails[x, z, 6] usage
          * 0 = not done
          * 1 = needs analyzing
@@ -548,7 +548,7 @@ public class LevelPursuitBonus : MonoBehaviour
         {
             tileDetails[0, 0, 6] = 1;
             if (MarkTile(0, 0))
-                levelChecked = true;
+                anyTileMarked = true;
         }
         // Repeat full sweeps until one pass changes nothing. A single spiral can miss tiles whose
         // only link is reached later in the same pass.
@@ -556,12 +556,12 @@ public class LevelPursuitBonus : MonoBehaviour
         {
             int x = 0, z = 0;
             int bail = 0;
-            int levelSizeLocal = 0;
-            levelChecked = false;
-            levelSizeLocal = 1;
+            int ring = 0;
+            anyTileMarked = false;
+            ring = 1;
             // Square rings grow out from (0,0). Ring n is the L of 2n + 1 tiles at distance n
             // along x or z, and the sweep alternates direction between rings.
-            while (levelSizeLocal < levelSize)
+            while (ring < levelSize)
             {
                 if (z == 0) // Currently travelling west
                 {
@@ -570,28 +570,28 @@ public class LevelPursuitBonus : MonoBehaviour
                     if (tileDetails[x, z, 6] != 2) // If tile is accessible
                     {
                         if (MarkTile(x, z))
-                            levelChecked = true;
+                            anyTileMarked = true;
                         else
                             bail++; // There's another accessible tile
                     }
-                    for (int i = levelSizeLocal; i > 0; i--) // Travel north
+                    for (int i = ring; i > 0; i--) // Travel north
                     {
                         z++;
                         if (tileDetails[x, z, 6] != 2)
                         {
                             if (MarkTile(x, z))
-                                levelChecked = true;
+                                anyTileMarked = true;
                             else
                                 bail++;
                         }
                     }
-                    for (int i = levelSizeLocal; i > 0; i--) // Travel west
+                    for (int i = ring; i > 0; i--) // Travel west
                     {
                         x--;
                         if (tileDetails[x, z, 6] != 2)
                         {
                             if (MarkTile(x, z))
-                                levelChecked = true;
+                                anyTileMarked = true;
                             else
                                 bail++;
                         }
@@ -604,28 +604,28 @@ public class LevelPursuitBonus : MonoBehaviour
                     if (tileDetails[x, z, 6] != 2)
                     {
                         if (MarkTile(x, z))
-                            levelChecked = true;
+                            anyTileMarked = true;
                         else
                             bail++;
                     }
-                    for (int i = levelSizeLocal; i > 0; i--) // Travel east
+                    for (int i = ring; i > 0; i--) // Travel east
                     {
                         x++;
                         if (tileDetails[x, z, 6] != 2)
                         {
                             if (MarkTile(x, z))
-                                levelChecked = true;
+                                anyTileMarked = true;
                             else
                                 bail++;
                         }
                     }
-                    for (int i = levelSizeLocal; i > 0; i--) // Travel south
+                    for (int i = ring; i > 0; i--) // Travel south
                     {
                         z--;
                         if (tileDetails[x, z, 6] != 2)
                         {
                             if (MarkTile(x, z))
-                                levelChecked = true;
+                                anyTileMarked = true;
                             else
                                 bail++;
                         }
@@ -634,11 +634,11 @@ public class LevelPursuitBonus : MonoBehaviour
                 }
                 // Every tile in this ring was left unmarked and nothing spread into it, so the
                 // rings further out cannot be reached yet either, and the sweep stops early.
-                if (bail == levelSizeLocal * 2 + 1) // No more accessible tiles in this range
+                if (bail == ring * 2 + 1) // No more accessible tiles in this range
                     break;
-                levelSizeLocal++;
+                ring++;
             }
-        } while (levelChecked);
+        } while (anyTileMarked);
     }
 
     // Mark single tile and surrounding tiles
@@ -766,7 +766,7 @@ public class LevelPursuitBonus : MonoBehaviour
 
         for (int direction = 0; direction < 2; direction++)
         {
-            for (int personality = 0; personality < 2; personality++)
+            for (int axis = 0; axis < 2; axis++)
             {
                 // Pooled lines are reused first. New ones are only made when the pool is empty.
                 if (inactiveHoleLines.Count > 0) // Reuse old holelines
@@ -781,7 +781,7 @@ public class LevelPursuitBonus : MonoBehaviour
 
                 if (direction == 0)
                 {
-                    if (personality == 0)
+                    if (axis == 0)
                     {
                         holeLine.StartPosition = new Vector3(ballPosX, 0, 0); // North
                         holeLine.Step = Vector3.forward;
@@ -794,7 +794,7 @@ public class LevelPursuitBonus : MonoBehaviour
                 }
                 else
                 {
-                    if (personality == 0)
+                    if (axis == 0)
                     {
                         holeLine.StartPosition = new Vector3(ballPosX, 0, levelSize - 1); // South
                         holeLine.Step = Vector3.back;
@@ -956,7 +956,7 @@ public class LevelPursuitBonus : MonoBehaviour
     public IEnumerator ThroughHoleCR(Transform holeTransform)
     {
         gameRunning = false;
-        throughHole = Instantiate(throughHolePFX, holeTransform.transform);
+        throughHole = Instantiate(throughHolePFX, holeTransform);
         yield return seconds1;
         Destroy(throughHole);
         // Holes are closed and lines reset before the pursuit restarts with its head start.
