@@ -587,8 +587,8 @@ public class Ball : MonoBehaviour {
 			} else if(tag.Equals("BonusLvlBExit")) {
 				// The same bounds as the position clamp. Clamping is switched off only while the
 				// ball is inside the main field, so it can leave towards bonus level B.
-				if(transform.position.x > -0.2f && transform.position.x < levelSize-0.8f &&
-					transform.position.z > -0.2f && transform.position.z < levelSize-0.8f) {
+				if(transform.position.x > clampMin && transform.position.x < clampMax &&
+					transform.position.z > clampMin && transform.position.z < clampMax) {
 					clampBallMovement = false;
 
 					LevelManager.INSTANCE.AccesBonusLevelB(true, transform);
@@ -746,15 +746,15 @@ public class Ball : MonoBehaviour {
 					LevelManager.INSTANCE.AccessBonusLevelA(false, usingElevator);
 				}
 			} else if(tag.Equals("BonusLvlBExit")) {
-				if(transform.position.x > -0.2f && transform.position.x < levelSize-0.8f &&
-					transform.position.z > -0.2f && transform.position.z < levelSize-0.8f) {
+				if(transform.position.x > clampMin && transform.position.x < clampMax &&
+					transform.position.z > clampMin && transform.position.z < clampMax) {
 					clampBallMovement = true;
 
 					LevelManager.INSTANCE.AccesBonusLevelB(false, transform);
 				}
 			} else if(nameString.Equals("CameraClampTrigger")) {
-				if(transform.position.x > -0.2f && transform.position.x < levelSize-0.8f &&
-					transform.position.z > -0.2f && transform.position.z < levelSize-0.8f) {
+				if(transform.position.x > clampMin && transform.position.x < clampMax &&
+					transform.position.z > clampMin && transform.position.z < clampMax) {
 					LevelManager.INSTANCE.PlayerOnBonusLevelB = false;
 				} else {
 					LevelManager.INSTANCE.PlayerOnBonusLevelB = true;
@@ -1053,7 +1053,7 @@ public class Ball : MonoBehaviour {
 			pfxRotation = 0f;
 		}
 
-		ParticleSystem particle = (ParticleSystem)Instantiate(finishGlow, transform.position, Quaternion.Euler(new Vector3(pfxRotation, 0, 0)));
+		ParticleSystem particle = Instantiate(finishGlow, transform.position, Quaternion.Euler(new Vector3(pfxRotation, 0, 0)));
 
 		yield return secondsDot5;
 
