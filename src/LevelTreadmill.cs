@@ -97,7 +97,7 @@ public class LevelTreadmill : MonoBehaviour
 
         private List<GameObject> obstacleComponents;
 
-        public void ObstacleComponents(GameObject go)
+        public void AddObstacleComponent(GameObject go)
         {
             if (obstacleComponents == null)
             {
@@ -999,9 +999,9 @@ public class LevelTreadmill : MonoBehaviour
             startPlatform[indexSequence[i + 1]] = Instantiate(tileUPiece, startPlatformPos[indexSequence[i + 1]], Quaternion.Euler(uPieceRotations[uPieceRotationSequence[i]]));
         } else
         {
-            Transform uPiece = tileList[0].Tile.transform;
+            Transform oldTile = tileList[0].Tile.transform;
             Destroy(tileList[0].Tile);            
-            tileList[0].Tile = Instantiate(tileUPiece, uPiece.position, Quaternion.Euler(uPieceRotations[tileList[0].Direction] + (Vector3.up * 180)));
+            tileList[0].Tile = Instantiate(tileUPiece, oldTile.position, Quaternion.Euler(uPieceRotations[tileList[0].Direction] + (Vector3.up * 180)));
         }
     }
 
@@ -1087,7 +1087,7 @@ public class LevelTreadmill : MonoBehaviour
             go.transform.rotation = Quaternion.Euler(Vector3.up * 90 * newDirection);
             go.SetActive(true);
         }
-        tileList[tileList.Count - 1].ObstacleComponents(go);
+        tileList[tileList.Count - 1].AddObstacleComponent(go);
     }
 
     private void ReturnGameObject(GameObject go)
