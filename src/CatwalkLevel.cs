@@ -81,16 +81,15 @@ public class CatwalkLevel : MonoBehaviour {
 
   private void PlanCatwalk()
   {
-    bool repair = false;
+    bool walkFinished = false;
     int rand = 0;
-    int direction = 0;
-    int notUsed = 0;
+    int lastDirection = 0;
     int attempts = 0;
     bool tileChosen = false;
     int[] tilePosition = new int[2];
     int[] tilePositionTemp = new int[2];
     for (int i = 0; i < totalFloors - 1; i++) {
-      repair = false;
+      walkFinished = false;
       attempts = 0;
       for (int j = 0; j < 2; j++) {
         for (int k = 0; k < 2; k++) {
@@ -103,23 +102,23 @@ public class CatwalkLevel : MonoBehaviour {
       if (Random.Range(0, 2) == 0) {
         tilePosition[0] = 1;
         tilePosition[1] = 2;
-        // notUsed holds the last direction taken, so the walk cannot turn straight back.
-        notUsed = 0;
+        // lastDirection holds the last direction taken, so the walk cannot turn straight back.
+        lastDirection = 0;
         catwalkTileDetails[i, 1, 2, 0] = 1;
         catwalkPlannedTiles.Add(new int[] { i, 1, 2, 0 });
       } else {
         tilePosition[0] = 2;
         tilePosition[1] = 1;
-        notUsed = 1;
+        lastDirection = 1;
         catwalkTileDetails[i, 2, 1, 0] = 1;
         catwalkPlannedTiles.Add(new int[] { i, 2, 1, 0 });
       }
-      while (!repair) {
+      while (!walkFinished) {
         tileChosen = false;
         do {
           attempts++;
           rand = Random.Range(0, randomDirectionNumber);
-          int check = 0;
+          int emptyNeighbours = 0;
           tilePositionTemp[0] = tilePosition[0];
           tilePositionTemp[1] = tilePosition[1];
           switch (rand) {
@@ -128,47 +127,47 @@ public class CatwalkLevel : MonoBehaviour {
               // A step is only allowed when the cell is free and 5 of its 6 neighbours, sides and
               // the two ahead, are empty. The one filled cell must be the tile it came from, so
               // the path never touches itself.
-              if (tilePositionTemp[1] < levelSize - 1 && notUsed != 2) {
+              if (tilePositionTemp[1] < levelSize - 1 && lastDirection != 2) {
                 if (catwalkTileDetails[i, tilePositionTemp[0], tilePositionTemp[1] + 1, 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
                 if (catwalkTileDetails[i, tilePositionTemp[0], tilePositionTemp[1] - 1, 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
                 if (catwalkTileDetails[i, tilePositionTemp[0] + 1, tilePositionTemp[1], 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
                 if (catwalkTileDetails[i, tilePositionTemp[0] - 1, tilePositionTemp[1], 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
                 if (catwalkTileDetails[i, tilePositionTemp[0] - 1, tilePositionTemp[1] + 1, 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
                 if (catwalkTileDetails[i, tilePositionTemp[0] + 1, tilePositionTemp[1] + 1, 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
               }
               break;
             case 1:
               tilePositionTemp[0] = tilePositionTemp[0] + 1;
-              if (tilePositionTemp[0] < levelSize - 1 && notUsed != 3) {
+              if (tilePositionTemp[0] < levelSize - 1 && lastDirection != 3) {
                 if (catwalkTileDetails[i, tilePositionTemp[0], tilePositionTemp[1] + 1, 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
                 if (catwalkTileDetails[i, tilePositionTemp[0], tilePositionTemp[1] - 1, 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
                 if (catwalkTileDetails[i, tilePositionTemp[0] + 1, tilePositionTemp[1], 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
                 if (catwalkTileDetails[i, tilePositionTemp[0] - 1, tilePositionTemp[1], 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
                 if (catwalkTileDetails[i, tilePositionTemp[0] + 1, tilePositionTemp[1] - 1, 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
                 if (catwalkTileDetails[i, tilePositionTemp[0] + 1, tilePositionTemp[1] + 1, 0] == 0) {
-                  check++;
+                  emptyNeighbours++;
                 }
               }
               break;
@@ -177,24 +176,24 @@ public class CatwalkLevel : MonoBehaviour {
               // Moves back toward 0 need an extra margin and are only allowed after some moves, so
               // the walk cannot trap itself near the far corner.
               if (tilePositionTemp[1] > 0 && tilePositionTemp[0] < levelSize - 3) {
-                if (notUsed == 1 || notUsed == 2) {
+                if (lastDirection == 1 || lastDirection == 2) {
                   if (catwalkTileDetails[i, tilePositionTemp[0], tilePositionTemp[1] + 1, 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                   if (catwalkTileDetails[i, tilePositionTemp[0], tilePositionTemp[1] - 1, 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                   if (catwalkTileDetails[i, tilePositionTemp[0] + 1, tilePositionTemp[1], 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                   if (catwalkTileDetails[i, tilePositionTemp[0] - 1, tilePositionTemp[1], 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                   if (catwalkTileDetails[i, tilePositionTemp[0] - 1, tilePositionTemp[1] - 1, 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                   if (catwalkTileDetails[i, tilePositionTemp[0] + 1, tilePositionTemp[1] - 1, 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                 }
               }
@@ -202,31 +201,31 @@ public class CatwalkLevel : MonoBehaviour {
             case 3:
               tilePositionTemp[0] = tilePositionTemp[0] - 1;
               if (tilePositionTemp[0] > 0 && tilePositionTemp[1] < levelSize - 3) {
-                if (notUsed == 0 || notUsed == 3) {
+                if (lastDirection == 0 || lastDirection == 3) {
                   if (catwalkTileDetails[i, tilePositionTemp[0], tilePositionTemp[1] + 1, 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                   if (catwalkTileDetails[i, tilePositionTemp[0], tilePositionTemp[1] - 1, 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                   if (catwalkTileDetails[i, tilePositionTemp[0] + 1, tilePositionTemp[1], 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                   if (catwalkTileDetails[i, tilePositionTemp[0] - 1, tilePositionTemp[1], 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                   if (catwalkTileDetails[i, tilePositionTemp[0] - 1, tilePositionTemp[1] - 1, 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                   if (catwalkTileDetails[i, tilePositionTemp[0] - 1, tilePositionTemp[1] + 1, 0] == 0) {
-                    check++;
+                    emptyNeighbours++;
                   }
                 }
               }
               break;
           }
-          if (check == 5 && catwalkTileDetails[i, tilePositionTemp[0], tilePositionTemp[1], 0] == 0) {
-            notUsed = rand;
+          if (emptyNeighbours == 5 && catwalkTileDetails[i, tilePositionTemp[0], tilePositionTemp[1], 0] == 0) {
+            lastDirection = rand;
             tileChosen = true;
             tilePosition[0] = tilePositionTemp[0];
             tilePosition[1] = tilePositionTemp[1];
@@ -238,7 +237,7 @@ public class CatwalkLevel : MonoBehaviour {
         } while (!tileChosen);
         // The walk ends once it reaches a tile next to the goal pad at the far corner.
         if (catwalkTileDetails[i, levelSize - 2, levelSize - 3, 0] == 1 || catwalkTileDetails[i, levelSize - 3, levelSize - 2, 0] == 1 || attempts > 500) {
-          repair = true;
+          walkFinished = true;
         }
       }
       // Goal pad: the 2x2 far corner without its outer cell, which leaves a gap there.
@@ -257,12 +256,12 @@ public class CatwalkLevel : MonoBehaviour {
   private void BuildCatwalk()
   {
     GameObject tileCurrent;
-    // Corner pads are shrunk by half of the extra scale and pushed inward by offsetTwo, so
+    // Corner pads are shrunk by half of the extra scale and pushed inward by halfOffset, so
     // enlarged tiles do not stick out past the edge; e.g. scale 1.3 gives offset 0.15, small size
     // 1.15 and a shift of 0.075.
     float offset = (tileScale.x - 1) / 2;
     Vector3 tileScaleSmall = new Vector3(tileScale.x - offset, tileScale.y, tileScale.z - offset);
-    float offsetTwo = offset / 2;
+    float halfOffset = offset / 2;
     for (int i = 0; i < catwalkPlannedTiles.Count; i++) {
       // Floors sit halfway between levels: floor i is at y = i*floorDistance + floorDistance/2,
       // where floorDistance/2 is integer division.
@@ -273,17 +272,17 @@ public class CatwalkLevel : MonoBehaviour {
       if (catwalkPlannedTiles[i][1] > levelSize - 3 && catwalkPlannedTiles[i][2] > levelSize - 3) {
         if (catwalkPlannedTiles[i][1] == levelSize - 1) {
           tileCurrent.transform.localScale = new Vector3(1, 1, tileScaleSmall.z);
-          tileCurrent.transform.position = new Vector3(tileCurrent.transform.position.x, tileCurrent.transform.position.y, tileCurrent.transform.position.z - offsetTwo);
+          tileCurrent.transform.position = new Vector3(tileCurrent.transform.position.x, tileCurrent.transform.position.y, tileCurrent.transform.position.z - halfOffset);
         } else if (catwalkPlannedTiles[i][2] == levelSize - 1) {
           tileCurrent.transform.localScale = new Vector3(tileScaleSmall.x, 1, 1);
-          tileCurrent.transform.position = new Vector3(tileCurrent.transform.position.x - offsetTwo, tileCurrent.transform.position.y, tileCurrent.transform.position.z);
+          tileCurrent.transform.position = new Vector3(tileCurrent.transform.position.x - halfOffset, tileCurrent.transform.position.y, tileCurrent.transform.position.z);
         } else if (catwalkPlannedTiles[i][1] == levelSize - 2 && catwalkPlannedTiles[i][2] == levelSize - 2) {
           tileCurrent.transform.localScale = new Vector3(tileScaleSmall.x, 1, tileScaleSmall.z);
-          tileCurrent.transform.position = new Vector3(tileCurrent.transform.position.x - offsetTwo, tileCurrent.transform.position.y, tileCurrent.transform.position.z - offsetTwo);
+          tileCurrent.transform.position = new Vector3(tileCurrent.transform.position.x - halfOffset, tileCurrent.transform.position.y, tileCurrent.transform.position.z - halfOffset);
         }
       } else if (catwalkPlannedTiles[i][1] < 2 && catwalkPlannedTiles[i][2] < 2) {
         tileCurrent.transform.localScale = new Vector3(tileScaleSmall.x, 1, tileScaleSmall.z);
-        tileCurrent.transform.position = new Vector3(tileCurrent.transform.position.x + offsetTwo, tileCurrent.transform.position.y, tileCurrent.transform.position.z + offsetTwo);
+        tileCurrent.transform.position = new Vector3(tileCurrent.transform.position.x + halfOffset, tileCurrent.transform.position.y, tileCurrent.transform.position.z + halfOffset);
       } else {
         tileCurrent.transform.localScale = tileScale;
       }
@@ -383,10 +382,10 @@ public class CatwalkLevel : MonoBehaviour {
   {
     // With resetToFloor the floor below the player is restored. Floors are shown going downward
     // until one is already visible.
-    int number = resetToFloor ? playerOnFloor - 1 : playerOnFloor;
+    int startFloor = resetToFloor ? playerOnFloor - 1 : playerOnFloor;
     yield return new WaitForSeconds(0.1f);
-    if (!catwalkVisibilityArray[number]) {
-      for (int i = number; i >= 0; i--) {
+    if (!catwalkVisibilityArray[startFloor]) {
+      for (int i = startFloor; i >= 0; i--) {
         if (!catwalkVisibilityArray[i]) {
           ShowHideCatwalkInstantly(i, true);
         } else {

@@ -336,10 +336,10 @@ public class ElevatorManager : MonoBehaviour
     }
     /// <summary>
     /// Restores a tower after a checkpoint: every lift below the player's floor is sent up and left
-    /// visible but its locator stopped. floor tells whether the checkpoint is on a floor or on the
-    /// catwalk above it.
+    /// visible but its locator stopped. resetToFloor tells whether the checkpoint is on a floor or
+    /// on the catwalk above it.
     /// </summary>
-    public void CheckpointReset(int playerOnFloor, bool floor)
+    public void CheckpointReset(int playerOnFloor, bool resetToFloor)
     {
         this.playerOnFloor = playerOnFloor;
         for (int i = 0; i < playerOnFloor; i++)
@@ -358,7 +358,7 @@ public class ElevatorManager : MonoBehaviour
                 catwalkElevatorLocationPFXArray[i].Stop();
             }
         }
-        if (floor)
+        if (resetToFloor)
         {
             if(playerOnFloor< totalFloors - 1) //if it's the end of the tower then no up elevator is rendered
                 ShowHideElevator(true, EnumElevatorType.TowerFloor);

@@ -500,13 +500,13 @@ public class LevelManager : MonoBehaviour {
 		PauseGame(true);
 
 		if(enumGameType.Equals(GameManager.EnumGameType.Pathfinder)) {
-			ball.ChangeCheckpoint(levelPathfinder.CheckForHole(ball.FallPosition), false);
+			ball.ChangeCheckpoint(levelPathfinder.CheckForFloor(ball.FallPosition), false);
 
 		} else if(enumGameType.Equals(GameManager.EnumGameType.Tower)) {
 
 			//last contact with floor
 			if(ball.LastContactOnFloor) {
-				ball.ChangeCheckpoint(levelTower.CheckForHole(ball.FallPosition), false);
+				ball.ChangeCheckpoint(levelTower.CheckForFloor(ball.FallPosition), false);
 				resetToFloor = true;
 
 				//checks if the ball is on one of the right two edges, adjusts ResetPosition so that camera is square on this edge
@@ -541,7 +541,7 @@ public class LevelManager : MonoBehaviour {
 		} else if(enumGameType.Equals(GameManager.EnumGameType.PathfinderPlus)) {
 			for(int i = 0; i < instantiatedBalls.Length; i++) {
 				if(instantiatedBalls[i].gameObject.activeSelf) {
-					instantiatedBalls[i].ChangeCheckpoint(levelPathfinder.CheckForHole(instantiatedBalls[i].FallPosition), false);
+					instantiatedBalls[i].ChangeCheckpoint(levelPathfinder.CheckForFloor(instantiatedBalls[i].FallPosition), false);
 				}
 			}
 

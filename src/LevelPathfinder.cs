@@ -448,8 +448,6 @@ public class LevelPathfinder : MonoBehaviour
     private void FixLevel()
     {
 
-        int limit = 0;
-
         // repeat the process twice:
         for (var j = 1; j < 3; j++)
         {
@@ -527,7 +525,6 @@ public class LevelPathfinder : MonoBehaviour
 
                 }
             }
-            limit++;
         }
 
     }
@@ -588,7 +585,6 @@ public class LevelPathfinder : MonoBehaviour
     private void MarkTiles()
     {
         // start at 0,0 as player will most likely start here
-        var limit = 0;
         var marked = false;
         // Seed the flood fill from the start corner, which PlanLevel always keeps free of holes.
         if (tileDetails[0, 0, 6] != 2)
@@ -703,8 +699,6 @@ public class LevelPathfinder : MonoBehaviour
                     break;
                 }
             }
-
-            limit++;
 
         } while (marked); // if we keep marking any tiles in the looping pattern we repeat until done
 
@@ -838,10 +832,10 @@ public class LevelPathfinder : MonoBehaviour
 
     }
 
-    public bool CheckForHole(Vector3 position)
+    public bool CheckForFloor(Vector3 position)
     {
         bool found = false;
-        // Returns true when the tile is floor, not when it is a hole. The position is truncated to
+        // Returns true when the tile is floor. The position is truncated to
         // an index and not range checked, so it must lie inside the grid.
         if (tileDetails[(int)position.x, (int)position.z, 0] == (int)Tiles.NoHole)
         {

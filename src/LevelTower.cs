@@ -1111,8 +1111,6 @@ public class LevelTower : MonoBehaviour
             int z = 0;
             int i = 0;
 
-            i = 1;
-
             for (i = 1; i < levelSize; i++)
             {
                 if (z == 0)
@@ -1264,8 +1262,8 @@ public class LevelTower : MonoBehaviour
             int times = 0;
 
             bool marked = false;
-            int[] rightmostUnmarked = new int[2];
-            int[] topmostUnmarked = new int[2];
+            int[] rightmostMarked = new int[2];
+            int[] topmostMarked = new int[2];
 
             // A corner already fully expanded keeps its state, so a repeat call after fixing does
             // not reset it.
@@ -1289,8 +1287,6 @@ public class LevelTower : MonoBehaviour
 
                 marked = false;
 
-                i = 1;
-
                 for (i = 1; i < levelSize; i++)
                 {
                     if (z == 0)
@@ -1303,14 +1299,14 @@ public class LevelTower : MonoBehaviour
                             if (MarkTile(floor, x, z))
                             {
                                 marked = true;
-                                // rightmostUnmarked tracks the reached tile with the largest x
-                                // (ties broken by larger z) on legs that run in z. topmostUnmarked
+                                // rightmostMarked tracks the reached tile with the largest x
+                                // (ties broken by larger z) on legs that run in z. topmostMarked
                                 // tracks the largest z (ties broken by smaller x) on legs that run
                                 // in x.
-                                if (x > rightmostUnmarked[0] || (x == rightmostUnmarked[0] && z > rightmostUnmarked[1]))
+                                if (x > rightmostMarked[0] || (x == rightmostMarked[0] && z > rightmostMarked[1]))
                                 {
-                                    rightmostUnmarked[0] = x;
-                                    rightmostUnmarked[1] = z;
+                                    rightmostMarked[0] = x;
+                                    rightmostMarked[1] = z;
                                 }
                             }
                             else
@@ -1328,10 +1324,10 @@ public class LevelTower : MonoBehaviour
                                 if (MarkTile(floor, x, z))
                                 {
                                     marked = true;
-                                    if (x > rightmostUnmarked[0] || (x == rightmostUnmarked[0] && z > rightmostUnmarked[1]))
+                                    if (x > rightmostMarked[0] || (x == rightmostMarked[0] && z > rightmostMarked[1]))
                                     {
-                                        rightmostUnmarked[0] = x;
-                                        rightmostUnmarked[1] = z;
+                                        rightmostMarked[0] = x;
+                                        rightmostMarked[1] = z;
                                     }
                                 }
                                 else
@@ -1350,10 +1346,10 @@ public class LevelTower : MonoBehaviour
                                 if (MarkTile(floor, x, z))
                                 {
                                     marked = true;
-                                    if (z > topmostUnmarked[1] || (z == topmostUnmarked[1] && x < topmostUnmarked[0]))
+                                    if (z > topmostMarked[1] || (z == topmostMarked[1] && x < topmostMarked[0]))
                                     {
-                                        topmostUnmarked[0] = x;
-                                        topmostUnmarked[1] = z;
+                                        topmostMarked[0] = x;
+                                        topmostMarked[1] = z;
                                     }
                                 }
                                 else
@@ -1373,10 +1369,10 @@ public class LevelTower : MonoBehaviour
                             if (MarkTile(floor, x, z))
                             {
                                 marked = true;
-                                if (z > topmostUnmarked[1] || (z == topmostUnmarked[1] && x < topmostUnmarked[0]))
+                                if (z > topmostMarked[1] || (z == topmostMarked[1] && x < topmostMarked[0]))
                                 {
-                                    topmostUnmarked[0] = x;
-                                    topmostUnmarked[1] = z;
+                                    topmostMarked[0] = x;
+                                    topmostMarked[1] = z;
                                 }
                             }
                             else
@@ -1394,10 +1390,10 @@ public class LevelTower : MonoBehaviour
                                 if (MarkTile(floor, x, z))
                                 {
                                     marked = true;
-                                    if (z > topmostUnmarked[1] || (z == topmostUnmarked[1] && x < topmostUnmarked[0]))
+                                    if (z > topmostMarked[1] || (z == topmostMarked[1] && x < topmostMarked[0]))
                                     {
-                                        topmostUnmarked[0] = x;
-                                        topmostUnmarked[1] = z;
+                                        topmostMarked[0] = x;
+                                        topmostMarked[1] = z;
                                     }
                                 }
                                 else
@@ -1416,10 +1412,10 @@ public class LevelTower : MonoBehaviour
                                 if (MarkTile(floor, x, z))
                                 {
                                     marked = true;
-                                    if (x > rightmostUnmarked[0] || (x == rightmostUnmarked[0] && z > rightmostUnmarked[1]))
+                                    if (x > rightmostMarked[0] || (x == rightmostMarked[0] && z > rightmostMarked[1]))
                                     {
-                                        rightmostUnmarked[0] = x;
-                                        rightmostUnmarked[1] = z;
+                                        rightmostMarked[0] = x;
+                                        rightmostMarked[1] = z;
                                     }
                                 }
                                 else
@@ -1445,47 +1441,47 @@ public class LevelTower : MonoBehaviour
             // solid and joined. The fill then starts over to spread through it.
             if (times > 1)
             {
-                if (topmostUnmarked[1] < levelSize - 1)
+                if (topmostMarked[1] < levelSize - 1)
                 {
-                    if (tileDetails[floor, topmostUnmarked[0], topmostUnmarked[1] + 1, (int)Tiles.NoHole] != 2)
+                    if (tileDetails[floor, topmostMarked[0], topmostMarked[1] + 1, (int)Tiles.NoHole] != 2)
                     {
-                        tileDetails[floor, topmostUnmarked[0], topmostUnmarked[1] + 1, (int)Tiles.NoHole] = 0;
-                        FixTile(floor, topmostUnmarked[0], topmostUnmarked[1] + 1, true, 2);
+                        tileDetails[floor, topmostMarked[0], topmostMarked[1] + 1, (int)Tiles.NoHole] = 0;
+                        FixTile(floor, topmostMarked[0], topmostMarked[1] + 1, true, 2);
                     }
                     else
                     {
                         // If the tile above is a cut-out, this steps left along the row to the
                         // first tile not yet reached and opens that one instead.
-                        while (tileDetails[floor, topmostUnmarked[0], topmostUnmarked[1], 6] != 0 && topmostUnmarked[0] > 0)
+                        while (tileDetails[floor, topmostMarked[0], topmostMarked[1], 6] != 0 && topmostMarked[0] > 0)
                         {
-                            topmostUnmarked[0]--;
+                            topmostMarked[0]--;
                         }
-                        if (tileDetails[floor, topmostUnmarked[0], topmostUnmarked[1], (int)Tiles.NoHole] != 2)
+                        if (tileDetails[floor, topmostMarked[0], topmostMarked[1], (int)Tiles.NoHole] != 2)
                         {
-                            tileDetails[floor, topmostUnmarked[0], topmostUnmarked[1], (int)Tiles.NoHole] = 0;
-                            FixTile(floor, topmostUnmarked[0], topmostUnmarked[1], true, 2);
+                            tileDetails[floor, topmostMarked[0], topmostMarked[1], (int)Tiles.NoHole] = 0;
+                            FixTile(floor, topmostMarked[0], topmostMarked[1], true, 2);
                         }
                     }
                 }
 
 
-                if (rightmostUnmarked[0] < levelSize - 1)
+                if (rightmostMarked[0] < levelSize - 1)
                 {
-                    if (tileDetails[floor, rightmostUnmarked[0] + 1, rightmostUnmarked[1], (int)Tiles.NoHole] != 2)
+                    if (tileDetails[floor, rightmostMarked[0] + 1, rightmostMarked[1], (int)Tiles.NoHole] != 2)
                     {
-                        tileDetails[floor, rightmostUnmarked[0] + 1, rightmostUnmarked[1], (int)Tiles.NoHole] = 0;
-                        FixTile(floor, rightmostUnmarked[0] + 1, rightmostUnmarked[1], true, 2);
+                        tileDetails[floor, rightmostMarked[0] + 1, rightmostMarked[1], (int)Tiles.NoHole] = 0;
+                        FixTile(floor, rightmostMarked[0] + 1, rightmostMarked[1], true, 2);
                     }
                     else
                     {
-                        while (tileDetails[floor, rightmostUnmarked[0], rightmostUnmarked[1], 6] != 0 && rightmostUnmarked[1] < levelSize - 1)
+                        while (tileDetails[floor, rightmostMarked[0], rightmostMarked[1], 6] != 0 && rightmostMarked[1] < levelSize - 1)
                         {
-                            rightmostUnmarked[1]++;
+                            rightmostMarked[1]++;
                         }
-                        if (tileDetails[floor, rightmostUnmarked[0], rightmostUnmarked[1], (int)Tiles.NoHole] != 2)
+                        if (tileDetails[floor, rightmostMarked[0], rightmostMarked[1], (int)Tiles.NoHole] != 2)
                         {
-                            tileDetails[floor, rightmostUnmarked[0], rightmostUnmarked[1], (int)Tiles.NoHole] = 0;
-                            FixTile(floor, rightmostUnmarked[0], rightmostUnmarked[1], true, 2);
+                            tileDetails[floor, rightmostMarked[0], rightmostMarked[1], (int)Tiles.NoHole] = 0;
+                            FixTile(floor, rightmostMarked[0], rightmostMarked[1], true, 2);
                         }
                     }
                 }
@@ -1598,14 +1594,12 @@ public class LevelTower : MonoBehaviour
 
         if (fadeIn)
         {
-            GameObject obj;
             floorVisibilityArray[floor] = true;
             for (int i = 0; i < levelSize; i++)
             {
                 for (int j = 0; j < listArray[floor, i].Count; j++)
                 {
-                    obj = listArray[floor, i][j];
-                    obj.layer = 10;
+                    listArray[floor, i][j].layer = 10;
 
                     if (fadeBatches && i % 10 == 0)
                     {
@@ -1632,12 +1626,10 @@ public class LevelTower : MonoBehaviour
 
             ShowHidePickups(floor, false);
 
-            GameObject obj;
             for (int i = levelSize - 1; i >= 0; i--)
             {
                 for (int j = listArray[floor, i].Count - 1; j >= 0; j--)
                 {
-                    obj = listArray[floor, i][j];
                     listArray[floor, i][j].layer = 8;
 
                     if (fadeBatches && i % 10 == 0)
@@ -1828,7 +1820,7 @@ public class LevelTower : MonoBehaviour
 
         float scaleSpeed = 3.3f;
         float positionSpeed = 1.5f;
-        float number = ((floorDistance * 2) * 0.05f + 0.0024f) / 2f;
+        float yOffset = ((floorDistance * 2) * 0.05f + 0.0024f) / 2f;
 
         if (falling)
         {
@@ -1842,12 +1834,12 @@ public class LevelTower : MonoBehaviour
         {
             // Going up targets one floor higher than the static formula in AdjustTowerCover.
             // Standing on a floor then takes back half a floor of scale and position offset
-            // (number).
+            // (yOffset).
             targetPosition.y = (playerOnFloor + 1) * floorDistance * 2 * 0.05f + (playerOnFloor * 0.0024f);
             if (onFloor)
             {
                 targetScale.y += floorDistance;
-                targetPosition.y -= number;
+                targetPosition.y -= yOffset;
             }
             else
             {
@@ -1861,7 +1853,7 @@ public class LevelTower : MonoBehaviour
             if (onFloor)
             {
                 targetScale.y -= floorDistance;
-                targetPosition.y -= number;
+                targetPosition.y -= yOffset;
             }
             if (!falling)
             {
@@ -1966,16 +1958,16 @@ public class LevelTower : MonoBehaviour
         floorVisibilityArray = null;
     }
 
-    public bool CheckForHole(Vector3 position)
+    public bool CheckForFloor(Vector3 position)
     {
-        bool holeFound = false;
+        bool floorFound = false;
         // The floor index comes from position.y / floorDistance with both truncated to integers,
         // and x and z truncate the same way. Positions outside the grid or below 0 are not
         // guarded.
         if (tileDetails[(int)position.y / floorDistance, (int)position.x, (int)position.z, 0] == 0)
         {
-            holeFound = true;
+            floorFound = true;
         }
-        return holeFound;
+        return floorFound;
     }
 }

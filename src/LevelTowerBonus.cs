@@ -163,7 +163,7 @@ public class LevelTowerBonus : MonoBehaviour
     {
         int width = levelCenter;
         int rand;
-        int notUsed;
+        int lastDirection;
         int attempts;
         bool goalReached;
         bool allowed;
@@ -200,13 +200,13 @@ public class LevelTowerBonus : MonoBehaviour
                 {
                     tilePosition[0] = 1;
                     tilePosition[1] = 2;
-                    notUsed = 0;
+                    lastDirection = 0;
                 }
                 else
                 {
                     tilePosition[0] = 2;
                     tilePosition[1] = 1;
-                    notUsed = 1;
+                    lastDirection = 1;
                 }
                 PlanAscentTile(floor, tilePosition[0], tilePosition[1]);
 
@@ -221,16 +221,16 @@ public class LevelTowerBonus : MonoBehaviour
                     switch (rand)
                     {
                         case 0:
-                            allowed = tilePositionTemp[1] < levelSize - 1 && notUsed != 2;
+                            allowed = tilePositionTemp[1] < levelSize - 1 && lastDirection != 2;
                             break;
                         case 1:
-                            allowed = tilePositionTemp[0] < width - 1 && notUsed != 3;
+                            allowed = tilePositionTemp[0] < width - 1 && lastDirection != 3;
                             break;
                         case 2:
-                            allowed = tilePositionTemp[1] > 0 && tilePositionTemp[0] < width - 3 && (notUsed == 1 || notUsed == 2);
+                            allowed = tilePositionTemp[1] > 0 && tilePositionTemp[0] < width - 3 && (lastDirection == 1 || lastDirection == 2);
                             break;
                         default:
-                            allowed = tilePositionTemp[0] > 0 && tilePositionTemp[1] < levelSize - 3 && (notUsed == 0 || notUsed == 3);
+                            allowed = tilePositionTemp[0] > 0 && tilePositionTemp[1] < levelSize - 3 && (lastDirection == 0 || lastDirection == 3);
                             break;
                     }
 
@@ -244,7 +244,7 @@ public class LevelTowerBonus : MonoBehaviour
                         AscentCellEmpty(floor, tilePositionTemp[0] + stepU[rand] + stepV[rand], tilePositionTemp[1] + stepV[rand] + stepU[rand]) &&
                         AscentCellEmpty(floor, tilePositionTemp[0] + stepU[rand] - stepV[rand], tilePositionTemp[1] + stepV[rand] - stepU[rand]))
                     {
-                        notUsed = rand;
+                        lastDirection = rand;
                         tilePosition[0] = tilePositionTemp[0];
                         tilePosition[1] = tilePositionTemp[1];
                         PlanAscentTile(floor, tilePosition[0], tilePosition[1]);
