@@ -124,7 +124,7 @@ public class BonusLevelA : MonoBehaviour {
             do {
                 loopCounter++;
                 indexChange = UnityEngine.Random.Range(0, 4);
-                int adjacenciesFound = 0;
+                int emptyNeighbours = 0;
                 newPos[0] = curPos[0];
                 newPos[1] = curPos[1];
                 switch (indexChange) {
@@ -134,25 +134,25 @@ public class BonusLevelA : MonoBehaviour {
                         // and levelSize-3 keeps every neighbour index below inside the array.
                         if (newPos[1] > 1 && newPos[1] < levelSize - 2) {
                             if (tileDetails[newPos[0], newPos[1] + 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0], newPos[1] - 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] + 1, newPos[1], 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] - 1, newPos[1], 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
 
                             // The two diagonals ahead of the move count too, so the path never
                             // touches itself at a corner.
                             if (tileDetails[newPos[0] - 1, newPos[1] + 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] + 1, newPos[1] + 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                         }
                         break;
@@ -160,23 +160,23 @@ public class BonusLevelA : MonoBehaviour {
                         newPos[0] = newPos[0] + 1;
                         if (newPos[0] > 1 && newPos[0] < levelSize - 2) {
                             if (tileDetails[newPos[0], newPos[1] + 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0], newPos[1] - 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] + 1, newPos[1], 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] - 1, newPos[1], 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
 
                             if (tileDetails[newPos[0] + 1, newPos[1] - 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] + 1, newPos[1] + 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                         }
                         break;
@@ -184,23 +184,23 @@ public class BonusLevelA : MonoBehaviour {
                         newPos[1] = newPos[1] - 1;
                         if (newPos[1] > 1 && newPos[1] < levelSize - 2) {
                             if (tileDetails[newPos[0], newPos[1] + 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0], newPos[1] - 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] + 1, newPos[1], 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] - 1, newPos[1], 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
 
                             if (tileDetails[newPos[0] - 1, newPos[1] - 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] + 1, newPos[1] - 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                         }
                         break;
@@ -208,23 +208,23 @@ public class BonusLevelA : MonoBehaviour {
                         newPos[0] = newPos[0] - 1;
                         if (newPos[0] > 1 && newPos[0] < levelSize - 2) {
                             if (tileDetails[newPos[0], newPos[1] + 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0], newPos[1] - 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] + 1, newPos[1], 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] - 1, newPos[1], 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
 
                             if (tileDetails[newPos[0] - 1, newPos[1] - 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                             if (tileDetails[newPos[0] - 1, newPos[1] + 1, 0] == 0) {
-                                adjacenciesFound++;
+                                emptyNeighbours++;
                             }
                         }
                         break;
@@ -233,7 +233,7 @@ public class BonusLevelA : MonoBehaviour {
                 // Six cells are checked, and the one behind is always curPos, which is filled. A
                 // count of 5 therefore means every other neighbour is empty. A failed bounds check
                 // leaves the count at 0, so that step is rejected.
-                if (adjacenciesFound == 5 && tileDetails[newPos[0], newPos[1], 0] == 0) {
+                if (emptyNeighbours == 5 && tileDetails[newPos[0], newPos[1], 0] == 0) {
                     placed = true;
                     curPos[0] = newPos[0];
                     curPos[1] = newPos[1];
@@ -265,11 +265,11 @@ public class BonusLevelA : MonoBehaviour {
 
     private void Build() {
         GameObject instantiatedTile;
-        // For scale 1.3: timeSkew 0.15, direction 1.15, moveAmount 0.075.
-        float timeSkew = ((tileScale.x - 1) / 2);
-        // Only one component of direction is used, depending on the axis of the first tile.
-        Vector3 direction = new Vector3(tileScale.x - timeSkew, 1, tileScale.z - timeSkew);
-        float moveAmount = timeSkew / 2;
+        // For scale 1.3: firstTileTrim 0.15, firstTileScale 1.15, moveAmount 0.075.
+        float firstTileTrim = ((tileScale.x - 1) / 2);
+        // Only one component of firstTileScale is used, depending on the axis of the first tile.
+        Vector3 firstTileScale = new Vector3(tileScale.x - firstTileTrim, 1, tileScale.z - firstTileTrim);
+        float moveAmount = firstTileTrim / 2;
 
         for (int i = 0; i < tilesList.Count; i++) {
             instantiatedTile = Instantiate(floorTileBonusA,
@@ -289,7 +289,7 @@ public class BonusLevelA : MonoBehaviour {
                 // The seed cells share either x or z with the center, so this test finds the seed
                 // axis.
                 if (position.x != levelCenter) { //The is the 2nd tile attempted and is to the left or right
-                    instantiatedTile.transform.localScale = new Vector3(direction.x, 1, tileScale.z);
+                    instantiatedTile.transform.localScale = new Vector3(firstTileScale.x, 1, tileScale.z);
 
                     if (position.x < levelCenter) {
                         position.x -= moveAmount;
@@ -297,7 +297,7 @@ public class BonusLevelA : MonoBehaviour {
                         position.x += moveAmount;
                     }
                 } else { //The is the 2nd tile attempted and is above or below
-                    instantiatedTile.transform.localScale = new Vector3(tileScale.x, 1, direction.z);
+                    instantiatedTile.transform.localScale = new Vector3(tileScale.x, 1, firstTileScale.z);
 
                     if (position.z < levelCenter) {
                         position.z -= moveAmount;

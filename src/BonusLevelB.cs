@@ -31,7 +31,7 @@ public class BonusLevelB : MonoBehaviour
 	private int levelCenter;
 	private List<GameObject> exits = new List<GameObject>();
 	private Coroutine coroutine;
-	private Coroutine coroutine2;
+	private Coroutine slowDownCoroutine;
 	private GameObject[] accessWalls;
 	private bool lvlVisible;
 	private ParticleSystem.MainModule[] exitPFXMain = new ParticleSystem.MainModule[4];
@@ -161,10 +161,10 @@ public class BonusLevelB : MonoBehaviour
 
 		// The last two entries of top and bottom are the outermost pair, which are the ring
 		// corners. They get pickup type 3.
-		int tileCount = tilesBottom.Length / 3 - 1;
+		int lastIndex = tilesBottom.Length / 3 - 1;
 		for (int i = 0; i < 2; i++) {
-			tilesBottom [tileCount - i, 2] = 3;
-			tilesTop [tileCount - i, 2] = 3;
+			tilesBottom [lastIndex - i, 2] = 3;
+			tilesTop [lastIndex - i, 2] = 3;
 		}
 	}
 
@@ -381,10 +381,10 @@ public class BonusLevelB : MonoBehaviour
 			}
 			// The near exit's particles slow down after a delay that depends on difficulty. This
 			// runs separately, so the tile sequence does not wait for it.
-			if (coroutine2 != null) {
-				StopCoroutine (coroutine2);
+			if (slowDownCoroutine != null) {
+				StopCoroutine (slowDownCoroutine);
 			}
-			coroutine2 = StartCoroutine (SlowDownExitPFX (pfxMain));
+			slowDownCoroutine = StartCoroutine (SlowDownExitPFX (pfxMain));
 
 			for (int i = tileArray.Length-1; i >= 0; i--) {
 				tileArray [i].layer = 8;

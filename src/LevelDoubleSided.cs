@@ -175,7 +175,7 @@ public class LevelDoubleSided : MonoBehaviour
     /// </summary>
     void PlanLevel()
     {
-        int[] blockedWalls = new int[4] { 1, 2, 3, 4 };
+        int[] wallSides = new int[4] { 1, 2, 3, 4 };
         List<int> wallDirection = new List<int>();
         for (int i = 0; i < levelSize; i++)
         {
@@ -279,7 +279,7 @@ public class LevelDoubleSided : MonoBehaviour
                 // four sides is tried once in random order and no side is favoured by the cap in
                 // slot 5.
                 wallDirection.Clear();
-                wallDirection.AddRange(blockedWalls);
+                wallDirection.AddRange(wallSides);
 
                 for (int k = 0; k < 4; k++)
                 {
@@ -399,7 +399,7 @@ public class LevelDoubleSided : MonoBehaviour
                 floorList.Add(instantiatedObject);
                 // Child 0 is the tile's mesh. FlipLevel rotates it and DestroyLevel relies on this
                 // list matching floorList one to one.
-                floorMeshList.Add(instantiatedObject.transform.GetChild(0).gameObject.transform);
+                floorMeshList.Add(instantiatedObject.transform.GetChild(0));
 
                 //Walls
                 for (int k = 1; k < 5; k++)
@@ -588,7 +588,7 @@ public class LevelDoubleSided : MonoBehaviour
 
         // This works out to big / (big + small), for example 3 / 9. It is used below as the chance
         // of placing a big pickup.
-        float chanceSmall = 1.0f / (((float)bigPickups + (float)smallPickups) / (float)bigPickups);
+        float chanceBig = 1.0f / (((float)bigPickups + (float)smallPickups) / (float)bigPickups);
 
         // This is the percent chance per free tile. For 13 and 9 pickups: 169 / 9 = 18, and 18 / 3
         // = 6.
@@ -624,7 +624,7 @@ public class LevelDoubleSided : MonoBehaviour
                         {
                             if (Random.Range(0, 100) < frequency)
                             {
-                                if (Random.Range(0f, 1f) < chanceSmall)
+                                if (Random.Range(0f, 1f) < chanceBig)
                                 {
                                     if (bigPickups > 0)
                                     {
@@ -723,27 +723,27 @@ public class LevelDoubleSided : MonoBehaviour
     //First tiles, then walls
     void FixLevel(int[,,] tileDetailsArray)
     {
-        for (int marker = 0; marker < levelSize; marker++)
+        for (int z = 0; z < levelSize; z++)
         {
             for (int i = 0; i < levelSize; i++)
             {
-                if (tileDetailsArray[i, marker, 6] == 0)
+                if (tileDetailsArray[i, z, 6] == 0)
                 {
-                    tileDetailsArray[i, marker, 6] = 1;
-                    // Tile (0,0) is always marked first, so i == 0 here means marker is at least 1
-                    // and marker - 1 stays in range.
+                    tileDetailsArray[i, z, 6] = 1;
+                    // Tile (0,0) is always marked first, so i == 0 here means z is at least 1
+                    // and z - 1 stays in range.
                     if (i == 0)
                     {
                         // Both sides of the shared wall are cleared so the two tiles stay
                         // consistent. The -x neighbour, or the -z one in column 0, was handled
                         // earlier in this scan and is already reached.
-                        tileDetailsArray[i, marker, 3] = 0;
-                        tileDetailsArray[i, marker - 1, 1] = 0;
+                        tileDetailsArray[i, z, 3] = 0;
+                        tileDetailsArray[i, z - 1, 1] = 0;
                     }
                     else
                     {
-                        tileDetailsArray[i, marker, 4] = 0;
-                        tileDetailsArray[i - 1, marker, 2] = 0;
+                        tileDetailsArray[i, z, 4] = 0;
+                        tileDetailsArray[i - 1, z, 2] = 0;
                     }
                     MarkTiles(tileDetailsArray);
                 }
@@ -769,68 +769,68 @@ public class LevelDoubleSided : MonoBehaviour
         {
             tilesInGroup = tileCounter;
 
-            for (int marker = 0; marker < levelSize; marker++)
+            for (int z = 0; z < levelSize; z++)
             {
                 checkInterrupt = 0;
 
                 for (int i = 0; i < levelSize; i++)
                 {
                     //Check for new tile
-                    if (tileDetailsArray[i, marker, 6] == 1)
+                    if (tileDetailsArray[i, z, 6] == 1)
                     {
-                        tileDetailsArray[i, marker, 6] = 2;
+                        tileDetailsArray[i, z, 6] = 2;
                         checkInterrupt = 0;
 
                         // Border walls are always set, so an open side never points outside the
                         // grid and these neighbour reads stay in range.
-                        if (tileDetailsArray[i, marker, 1] == 0 && tileDetailsArray[i, marker + 1, 6] == 0)
+                        if (tileDetailsArray[i, z, 1] == 0 && tileDetailsArray[i, z + 1, 6] == 0)
                         {
-                            tileDetailsArray[i, marker + 1, 6] = 1;
+                            tileDetailsArray[i, z + 1, 6] = 1;
                             tileCounter++;
                         }
 
-                        if (tileDetailsArray[i, marker, 2] == 0 && tileDetailsArray[i + 1, marker, 6] == 0)
+                        if (tileDetailsArray[i, z, 2] == 0 && tileDetailsArray[i + 1, z, 6] == 0)
                         {
-                            tileDetailsArray[i + 1, marker, 6] = 1;
+                            tileDetailsArray[i + 1, z, 6] = 1;
                             tileCounter++;
                         }
 
-                        if (tileDetailsArray[i, marker, 3] == 0 && tileDetailsArray[i, marker - 1, 6] == 0)
+                        if (tileDetailsArray[i, z, 3] == 0 && tileDetailsArray[i, z - 1, 6] == 0)
                         {
-                            tileDetailsArray[i, marker - 1, 6] = 1;
+                            tileDetailsArray[i, z - 1, 6] = 1;
                             tileCounter++;
                         }
 
-                        if (tileDetailsArray[i, marker, 4] == 0 && tileDetailsArray[i - 1, marker, 6] == 0)
+                        if (tileDetailsArray[i, z, 4] == 0 && tileDetailsArray[i - 1, z, 6] == 0)
                         {
-                            tileDetailsArray[i - 1, marker, 6] = 1;
+                            tileDetailsArray[i - 1, z, 6] = 1;
                             tileCounter++;
                         }
                     }
-                    else if (tileDetailsArray[i, marker, 6] == 0)
+                    else if (tileDetailsArray[i, z, 6] == 0)
                     {
 
-                        if (marker < levelSize - 1 && tileDetailsArray[i, marker + 1, 6] != 0 && tileDetailsArray[i, marker, 1] == 0)
+                        if (z < levelSize - 1 && tileDetailsArray[i, z + 1, 6] != 0 && tileDetailsArray[i, z, 1] == 0)
                         {
-                            tileDetailsArray[i, marker, 6] = 1;
+                            tileDetailsArray[i, z, 6] = 1;
                             tileCounter++;
                             checkInterrupt = 0;
                         }
-                        else if (i < levelSize - 1 && tileDetailsArray[i + 1, marker, 6] != 0 && tileDetailsArray[i, marker, 2] == 0)
+                        else if (i < levelSize - 1 && tileDetailsArray[i + 1, z, 6] != 0 && tileDetailsArray[i, z, 2] == 0)
                         {
-                            tileDetailsArray[i, marker, 6] = 1;
+                            tileDetailsArray[i, z, 6] = 1;
                             tileCounter++;
                             checkInterrupt = 0;
                         }
-                        else if (marker > 0 && tileDetailsArray[i, marker - 1, 6] != 0 && tileDetailsArray[i, marker, 3] == 0)
+                        else if (z > 0 && tileDetailsArray[i, z - 1, 6] != 0 && tileDetailsArray[i, z, 3] == 0)
                         {
-                            tileDetailsArray[i, marker, 6] = 1;
+                            tileDetailsArray[i, z, 6] = 1;
                             tileCounter++;
                             checkInterrupt = 0;
                         }
-                        else if (i > 0 && tileDetailsArray[i - 1, marker, 6] != 0 && tileDetailsArray[i, marker, 4] == 0)
+                        else if (i > 0 && tileDetailsArray[i - 1, z, 6] != 0 && tileDetailsArray[i, z, 4] == 0)
                         {
-                            tileDetailsArray[i, marker, 6] = 1;
+                            tileDetailsArray[i, z, 6] = 1;
                             tileCounter++;
                             checkInterrupt = 0;
                         }
@@ -844,7 +844,7 @@ public class LevelDoubleSided : MonoBehaviour
                     // this pass, the scan restarts from (0,0) to spread from them sooner.
                     if (checkInterrupt == levelSize && tileCounter > tilesInGroup)
                     {
-                        marker = 0;
+                        z = 0;
                         i = -1;
                         checkInterrupt = 0;
                         tilesInGroup = tileCounter;
@@ -888,7 +888,7 @@ public class LevelDoubleSided : MonoBehaviour
 
             for (int i = 0; i < floorMeshList.Count; i++)
             {
-                floorMeshList[i].transform.rotation = Quaternion.Euler(Vector3.zero);
+                floorMeshList[i].rotation = Quaternion.Euler(Vector3.zero);
             }
         }
         else

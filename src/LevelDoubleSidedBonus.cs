@@ -372,7 +372,7 @@
 		}
 		
 		floorList.Add(obj);
-		floorMeshList.Add(obj.transform.GetChild(0).gameObject.transform);
+		floorMeshList.Add(obj.transform.GetChild(0));
 		
 		for (int i = 1; i < 5; i++)
 		{
@@ -541,7 +541,7 @@
 	private void FixLevel()
 	{//[x,y,1-North & 2-East & 3-South & 4-West & 5-WallCount, 6-PathMark]
 	//open up tiles that can't be reached
-	int x, y, i, tmpPath;
+	int x, y, mirrorX, mirrorY;
 	for (y = 0; y < levelSize; y++)
 		{
 		for (x = 0; x < levelSize; x++)
@@ -570,30 +570,30 @@
 		MarkTilesA();
 		}
 		//Coordinates of exact opposite side
-		i = levelSize - 1 - x; //tile line x
-		tmpPath = levelSize - 1 - y; //tile line y			
+		mirrorX = levelSize - 1 - x; //tile line x
+		mirrorY = levelSize - 1 - y; //tile line y			
 		 //do the same for the other side of the level
-		if (tileDetailsB[i, tmpPath, 6] == 0)
+		if (tileDetailsB[mirrorX, mirrorY, 6] == 0)
 			{//open tile B
-			tileDetailsB[i, tmpPath, 6] = 1;
+			tileDetailsB[mirrorX, mirrorY, 6] = 1;
 			//switch off the wall near the path
-			if (i == levelSize - 1)
+			if (mirrorX == levelSize - 1)
 			{//Doesnt have anything to do with levelcenter, but mirroring tiles from one side to the other
-				if (tmpPath == levelSize - 1)
+				if (mirrorY == levelSize - 1)
 				{
-				tileDetailsB[i, tmpPath, 3] = (int)Walls.NoWall;	//South
-				tileDetailsB[i, tmpPath - 1, 1] = (int)Walls.NoWall;	//North
+				tileDetailsB[mirrorX, mirrorY, 3] = (int)Walls.NoWall;	//South
+				tileDetailsB[mirrorX, mirrorY - 1, 1] = (int)Walls.NoWall;	//North
 				}
 				else
 				{
-				tileDetailsB[i, tmpPath, 1] = (int)Walls.NoWall;	//North
-				tileDetailsB[i, tmpPath + 1, 3] = (int)Walls.NoWall;	//South
+				tileDetailsB[mirrorX, mirrorY, 1] = (int)Walls.NoWall;	//North
+				tileDetailsB[mirrorX, mirrorY + 1, 3] = (int)Walls.NoWall;	//South
 				}
 			}
 			else
 			{
-				tileDetailsB[i, tmpPath, 2] = (int)Walls.NoWall;	//East
-				tileDetailsB[i + 1, tmpPath, 4] = (int)Walls.NoWall;	//West
+				tileDetailsB[mirrorX, mirrorY, 2] = (int)Walls.NoWall;	//East
+				tileDetailsB[mirrorX + 1, mirrorY, 4] = (int)Walls.NoWall;	//West
 			}
 			MarkTilesB();
 		}
@@ -613,12 +613,12 @@
 	tileDetailsA[0, 0, 6] = 1;
 	}
 
-	int mytmpUtil = 0;
+	int passCount = 0;
 	// The loop repeats passes until a pass adds no new tile. Tiles found early in a pass are
 	// expanded in that same pass, so most grids settle in a few passes.
 	while (pathCount > oldPathCount)
 	{
-	mytmpUtil++;
+	passCount++;
 	oldPathCount = pathCount;
 	for (int y = 0; y < levelSize; y++)
 	{
@@ -690,7 +690,7 @@
 	}//for y
 	// This caps the loop at 100 passes so marking always ends. Tiles still at 0 after this are
 	// handled by FixLevel opening more walls.
-	if (mytmpUtil == 100)
+	if (passCount == 100)
 	{break;}	
 	}//while pathCount > oldPathCount
 	}//void MarkTilesA()
@@ -705,10 +705,10 @@
 	{
 	tileDetailsB[levelSize-1, levelSize-1, 6] = 1;
 	}
-	int tmpUtil = 0;
+	int passCount = 0;
 	while (pathCount > oldPathCount)
 	{
-	tmpUtil++;
+	passCount++;
 	oldPathCount = pathCount;
 	for (int y = levelSize - 1; y >= 0; y--)
 	{
@@ -781,7 +781,7 @@
 	}
 	}//for x
 	}//for y
-	if (tmpUtil == 100)
+	if (passCount == 100)
 	{
 	Debug.Log("whileloop b break");
 	break;}	
@@ -793,7 +793,6 @@
 		int pickups_100, pickups_500;
 		float chance;
 		int frequency;//after x tiles a pickup
-		int tryingTime = 0;
 				
 		// Integer division runs before the float division. Easy gives 4100 / 500 = 8, then 8 /
 		// 1.15 ≈ 6.96, so 6 pickups of 500. The remaining 1100 becomes 11 pickups of 100.
@@ -861,7 +860,6 @@
 		}//if pos present, check where to put it
 		}//for j
 		}//for i
-		tryingTime++;
 		// After a forward sweep both loop indices end at levelSize, and after a backward sweep
 		// both end at -1. The next sweep runs the other way and starts from the last valid index,
 		// so early rows are not always filled first.
@@ -975,7 +973,7 @@
 	{
 	// Side A sets an absolute rotation. Side B below rotates relative to the current rotation, so
 	// repeated flips to B add up.
-	floorMeshList[i].transform.rotation = Quaternion.Euler(-90, 0, 0);
+	floorMeshList[i].rotation = Quaternion.Euler(-90, 0, 0);
 	}
 	}
 	else
