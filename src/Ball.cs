@@ -591,7 +591,7 @@ public class Ball : MonoBehaviour {
 					transform.position.z > clampMin && transform.position.z < clampMax) {
 					clampBallMovement = false;
 
-					LevelManager.INSTANCE.AccesBonusLevelB(true, transform);
+					LevelManager.INSTANCE.AccessBonusLevelB(true, transform);
 				}
 
 				checkpointReached = true;
@@ -750,7 +750,7 @@ public class Ball : MonoBehaviour {
 					transform.position.z > clampMin && transform.position.z < clampMax) {
 					clampBallMovement = true;
 
-					LevelManager.INSTANCE.AccesBonusLevelB(false, transform);
+					LevelManager.INSTANCE.AccessBonusLevelB(false, transform);
 				}
 			} else if(nameString.Equals("CameraClampTrigger")) {
 				if(transform.position.x > clampMin && transform.position.x < clampMax &&

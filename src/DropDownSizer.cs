@@ -12,8 +12,7 @@ public class DropDownSizer : MonoBehaviour
         // that overshoot so it stays on screen.
         if (corners[0].y < 2f)
         {
-            float changeY = templateRect.rect.height;
-            changeY = corners[0].y + changeY;
+            float changeY = corners[0].y + templateRect.rect.height;
             templateRect.sizeDelta = new Vector2(0f, changeY);
         }
 	}

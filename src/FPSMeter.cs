@@ -4,7 +4,7 @@ using UnityEngine.UI;
 public class FPSMeter : MonoBehaviour
 {
     private Text fpsText = default;
-    private float fps = 0.0f;
+    private float frameCount = 0.0f;
     private float time = 0.0f;
     private void Awake()
     {
@@ -18,13 +18,13 @@ public class FPSMeter : MonoBehaviour
     {
         // Counts frames and shows the rate every 0.1 s of unscaled time, so pausing with timeScale
         // does not freeze it.
-        ++fps;
+        ++frameCount;
         time += Time.unscaledDeltaTime;
         if(time > 0.1f)
         {
-            fpsText.text = ((int)(fps / time)).ToString();
+            fpsText.text = ((int)(frameCount / time)).ToString();
             time = 0.0f;
-            fps = 0.0f;
+            frameCount = 0.0f;
         }
     }
 }

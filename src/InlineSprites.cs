@@ -83,7 +83,6 @@ public class InlineSprites : MonoBehaviour
 
     private string GetColor(Color32 color)
     {
-        string hexColor;
         string redColor;
         // A zero byte formats as "0" under "x", so the trailing "0" pads it to two digits; nonzero
         // bytes use "x2". Example: (0, 128, 255) gives "color=#0080ff".
@@ -115,8 +114,7 @@ public class InlineSprites : MonoBehaviour
         }
         // Returns the whole attribute, not just the hex, so callers splice it straight into a
         // sprite tag; alpha is dropped.
-        hexColor = "color=#" + redColor + greenColor + blueColor;
-        return hexColor;
+        return "color=#" + redColor + greenColor + blueColor;
     }
 
 }

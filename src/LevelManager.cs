@@ -1229,7 +1229,7 @@ public class LevelManager : MonoBehaviour {
 	}
 
 	//called from start of bonusLevelB within levelDoublesided
-	public void AccesBonusLevelB(bool access, Transform player) {
+	public void AccessBonusLevelB(bool access, Transform player) {
 		int direction = 0;
 		// Which edge the ball leaves from picks the direction of the fade; near-corner positions
 		// favour z over x.

@@ -60,7 +60,6 @@ public class LocalInlineTextColor : MonoBehaviour {
     private void TagText(string oldTag, string newTag)
     {
         untaggedText = tmpText.text;
-        string tagedText = untaggedText.Replace(oldTag, newTag);
-        tmpText.text = tagedText;
+        tmpText.text = untaggedText.Replace(oldTag, newTag);
     }
 }

@@ -80,7 +80,7 @@ public class MainMenu : MonoBehaviour
         difficultyBtnsUnlockedArray = new bool[gametypeCount, difficultyCount];
         // The second half of the game types are the bonus modes; with 8 types, there are 4 bonus
         // buttons.
-        bonusGametypeBtnsUnlockedArray = new bool[(int)gametypeCount/2];
+        bonusGametypeBtnsUnlockedArray = new bool[gametypeCount/2];
         
         MarkButtons();
 
@@ -98,7 +98,7 @@ public class MainMenu : MonoBehaviour
 
         // Each bonus mode unlocks when its original game type's stars reach the required count, or
         // for all modes once the whole game is unlocked.
-        for (int i = 0; i < (int)gametypeCount/2; i++)
+        for (int i = 0; i < gametypeCount/2; i++)
         {
             if(gameUnlocked)
             {
@@ -126,7 +126,7 @@ public class MainMenu : MonoBehaviour
                 {
                     // Bonus type i is locked until the bonus button for the original type i - half
                     // is unlocked, for example type 5 waits on button 1.
-                    if(i >= (int)gametypeCount/2 && !bonusGametypeBtnsUnlockedArray[i - (int)gametypeCount/2])
+                    if(i >= gametypeCount/2 && !bonusGametypeBtnsUnlockedArray[i - gametypeCount/2])
                     {
                         continue;
                     }
@@ -136,7 +136,7 @@ public class MainMenu : MonoBehaviour
                     // marker.
                     if(!difficultyBtnsUnlockedArrayPrevious[i, j])
                     {
-                        if(i < (int)gametypeCount/2 && j == 0)     // the easy difficulty of original games does not need a marker
+                        if(i < gametypeCount/2 && j == 0)     // the easy difficulty of original games does not need a marker
                         {
                             continue;
                         }
@@ -269,7 +269,7 @@ public class MainMenu : MonoBehaviour
         }
 
         // True only for an original game type whose bonus mode is still locked.
-        bool markProgressSlider = (indexSelectedGameType >= (int)gametypeCount/2 || indexSelectedGameType < (int)gametypeCount/2 && bonusGametypeBtnsUnlockedArray[indexSelectedGameType]) ? false : true;
+        bool markProgressSlider = (indexSelectedGameType >= gametypeCount/2 || indexSelectedGameType < gametypeCount/2 && bonusGametypeBtnsUnlockedArray[indexSelectedGameType]) ? false : true;
 
         if (activate)
         {

@@ -86,8 +86,8 @@ public class PFXLocalColor : MonoBehaviour {
 					colorsInUse.Add (allColors [i]);
 				}
 			}
-			ParticleSystem.MinMaxGradient mmG = new Gradient ();
-			mmG.mode = ParticleSystemGradientMode.RandomColor;
+			ParticleSystem.MinMaxGradient minMaxGradient = new Gradient ();
+			minMaxGradient.mode = ParticleSystemGradientMode.RandomColor;
 			Gradient gradient = new Gradient ();
 			// First and last colours get one key, middle ones two, so each colour holds a flat
 			// band with a 0.01 blend between bands. For three colours: c0 at 0.333, c1 at 0.343
@@ -116,8 +116,8 @@ public class PFXLocalColor : MonoBehaviour {
 					new GradientAlphaKey (1.0f, 0.0f), new GradientAlphaKey (1.0f, 1.0f)
 				});
 
-			mmG.gradient = gradient;
-			mainModule.startColor = mmG;
+			minMaxGradient.gradient = gradient;
+			mainModule.startColor = minMaxGradient;
 		} else {
 			// White when no flag is set; otherwise the single set flag picks the colour.
 			Color color = Vector4.one;

@@ -190,18 +190,17 @@ public class StartupManager : MonoBehaviour
 			yield return null;
 		}
 
-		string tempString = LocalizationManager.instance.GetLocalizedValue("imprintText");
 		// Swaps the placeholder tag for a TextMeshPro colour tag.
-		imprintText.text = tempString.Replace("<colorTag>", "<color=#ffed00>");
+		imprintText.text = LocalizationManager.instance.GetLocalizedValue("imprintText").Replace("<colorTag>", "<color=#ffed00>");
 		imprintPopup.GetComponentInChildren<ScrollRect>().enabled = true;
 	}
 
 	public void AcceptImprint(bool accept)
 	{
-		StartCoroutine(AcceptImrintCR(accept));
+		StartCoroutine(AcceptImprintCR(accept));
 	}
 
-	private IEnumerator AcceptImrintCR(bool accept)
+	private IEnumerator AcceptImprintCR(bool accept)
 	{
 		imprintPopupAnimator.SetTrigger("FadeOut");
 		yield return new WaitForSeconds(0.25f);

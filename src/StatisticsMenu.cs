@@ -263,7 +263,7 @@ public class StatisticsMenu : MonoBehaviour
     public void ShowSpecificHighscoreLeaderboard(int gametype)
     {
             // check if on bonus page
-            if (PlayerPrefs.GetString(statsNormalBonus).Equals(bonus) && gametype != 8)
+            if (PlayerPrefs.GetString(statsNormalBonus).Equals(bonus) && gametype != (int)GameManager.EnumGameType.Treadmill)
             {
                 // add number of normal gametypes to bonus gametype to get right index
                 gametype = gametype + 4;

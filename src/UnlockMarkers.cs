@@ -21,7 +21,7 @@ public class UnlockMarkers : MonoBehaviour
     {
         GametypeMarkers.SetActive(true);
         // Child 8 of the gametype markers belongs to the treadmill button.
-        GametypeMarkers.transform.GetChild(8).gameObject.SetActive(true);
+        GametypeMarkers.transform.GetChild((int)GameManager.EnumGameType.Treadmill).gameObject.SetActive(true);
     }
 
     public void MarkGametypes(int gametypeIndex)
@@ -59,16 +59,16 @@ public class UnlockMarkers : MonoBehaviour
 
             // Set to true when any child is still active. The parent is hidden only once every
             // marker under it is off.
-            bool deactivate = false;
+            bool anyMarkerActive = false;
             for(int i = 0; i < DifficultyMarkers.transform.childCount; i++)
             {
                 if (DifficultyMarkers.transform.GetChild(i).gameObject.activeSelf)
                 {
-                    deactivate = true;
+                    anyMarkerActive = true;
                     break;
                 }
             }
-            if(!deactivate)
+            if(!anyMarkerActive)
                 DifficultyMarkers.SetActive(false);
         }
     }

@@ -7,6 +7,6 @@ public class VersionNumber : MonoBehaviour
     void Start()
     {
         // Needs a TextMeshProUGUI on the same object.
-        GetComponent<TextMeshProUGUI>().text = Application.version.ToString();
+        GetComponent<TextMeshProUGUI>().text = Application.version;
     }
 }
