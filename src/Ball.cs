@@ -56,7 +56,6 @@ public class Ball : MonoBehaviour {
 	bool clampBallMovement = true;
 	bool usingElevator;
 
-	int levelSize;
 	Vector3 startPosition;
 
 	Vector3 clampPosition;
@@ -227,8 +226,6 @@ public class Ball : MonoBehaviour {
 				gameType.Equals(GameManager.EnumGameType.Treadmill)) {
 			useWindAudio = true;
 		}
-
-		levelSize = LevelManager.INSTANCE.LevelSize;
 
 		GetComponent<MeshFilter>().mesh = GameManager.INSTANCE.BallMesh;
 
